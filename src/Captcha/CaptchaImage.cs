@@ -1,0 +1,183 @@
+namespace Captcha {
+    using System;
+    using System.Collections;
+    using System.Drawing;
+    using System.Drawing.Drawing2D;
+    using System.IO.Compression;
+    using System.Runtime;
+    using System.Runtime.CompilerServices;
+    using System.Security.Cryptography;
+
+    /// <summary>
+    /// Represents a class to generate image captchas.
+    /// </summary>
+    internal class CaptchaImage {
+        private string captchaText;
+        internal Size ImageSize;
+        private Bitmap currentImage;
+        private readonly string[] fontNames = new string[] { "Verdana", "Arial", "Courier New", "Comic Sans MS", string.Empty };
+        private Color[] backgroundColors;
+        private Color[] textColors;
+        internal static ArrayList characterSet;
+        internal Random RandomSource;
+
+        /// <summary>
+        /// Gets generated text within the captcha.
+        /// </summary>
+        public string Text {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get {
+                return captchaText;
+            }
+        }
+
+        /// <summary>
+        /// Gets current Bitmap source of the captcha.
+        /// </summary>
+        public Bitmap Image {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get {
+                return currentImage;
+            }
+        }
+
+        /// <summary>
+        /// Sets image size of the captcha.
+        /// </summary>
+        /// <param name="size">Image dimension.</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Resize(Size size) {
+            ImageSize = size;
+            Generate();
+        }
+
+
+        /// <summary>
+        /// Destructor method.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        ~CaptchaImage() {
+            Dispose(false);
+        }
+
+        /// <summary>
+        /// Releases all resources used by the captcha.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Close() {
+            GC.SuppressFinalize(this);
+            Dispose(true);
+        }
+
+        /// <summary>
+        /// Releases the resources used by the captcha.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected virtual void Dispose(bool disposing) {
+            if (disposing) {
+                currentImage.Dispose();
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void Generate() {
+            DateTime n = DateTime.Now;
+            Random random = new Random(n.Millisecond);
+            captchaText = "";
+            using (RandomNumberGenerator rng = RandomNumberGenerator.Create()) {
+                byte[] buffer = new byte[4];
+                for (int i = 0; i < 6; i++) {
+                    rng.GetBytes(buffer);
+                    captchaText += characterSet[(int)(BitConverter.ToUInt32(buffer, 0) % (uint)characterSet.Count)];
+                }
+            }
+            string fontname = fontNames[random.Next(0, 4)];
+
+            Bitmap image = new Bitmap(ImageSize.Width, ImageSize.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            Graphics c = Graphics.FromImage(image);
+            c.SmoothingMode = SmoothingMode.HighQuality;
+            Rectangle rect = new Rectangle(Point.Empty, ImageSize);
+            HatchBrush c2 = new HatchBrush(GetRandomEnumValue<HatchStyle>(), GetInverseColor(backgroundColors[random.Next(0, 7)]), Color.White);
+            c.FillRectangle(c2, rect);
+            float n2 = 140f;
+            Font font;
+            SizeF sizeF;
+            do {
+                n2 -= 1f;
+                font = new Font(fontname, n2);
+                sizeF = c.MeasureString(captchaText, font);
+            } while (sizeF.Width > rect.Width);
+            StringFormat c3 = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+            GraphicsPath graphicsPath = new GraphicsPath();
+            graphicsPath.AddString(captchaText, font.FontFamily, (int)font.Style, font.Size * 1.3f, rect, c3);
+            PointF[] dstPoints = new[] { new PointF(random.Next(rect.Width) / 8f, random.Next(rect.Height) / 8f), new PointF(rect.Width - random.Next(rect.Width) / 8f, random.Next(rect.Height) / 8f), new PointF(random.Next(rect.Width) / 8f, rect.Height - random.Next(rect.Height) / 8f), new PointF(rect.Width - random.Next(rect.Width) / 8f, rect.Height - random.Next(rect.Height) / 8f) };
+            Matrix matrix = new Matrix();
+            matrix.Translate(0f, 0f);
+            graphicsPath.Warp(dstPoints, rect, matrix, WarpMode.Perspective, 30f);
+            c2 = new HatchBrush(GetRandomEnumValue<HatchStyle>(), textColors[random.Next(0, 3)], Color.Black);
+            c.FillPath(c2, graphicsPath);
+            Color c4 = backgroundColors[random.Next(0, 7)];
+            c2 = new HatchBrush(GetRandomEnumValue<HatchStyle>(), c4, GetInverseColor(c4));
+            int num = Math.Max(rect.Width, rect.Height);
+            int num2 = (int)((rect.Width * rect.Height) / 70f);
+            for (int i = 0; i < num2; i++) {
+                int x = random.Next(rect.Width);
+                int y = random.Next(rect.Height);
+                int num3 = random.Next(num / 60) + 1;
+                int width = num3;
+                int height = num3;
+                c.FillEllipse(c2, x, y, width, height);
+            }
+            font.Dispose();
+            c2.Dispose();
+            c.Dispose();
+            if (currentImage != null) {
+                try {
+                    currentImage.Dispose();
+                    GC.ReRegisterForFinalize(currentImage);
+                    GC.WaitForFullGCComplete(500);
+                } catch {
+                }
+            }
+            this.currentImage = image;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static CaptchaImage() {
+            characterSet = new ArrayList();
+            for (char c = 'a'; c <= 'z'; c += '\u0001') {
+                characterSet.Add(c);
+            }
+            for (char c = '0'; c <= '9'; c += '\u0001') {
+                characterSet.Add(c);
+            }
+            for (char c = 'A'; c <= 'Z'; c += '\u0001') {
+                characterSet.Add(c);
+            }
+            for (char c = '0'; c <= '9'; c += '\u0001') {
+                characterSet.Add(c);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private T GetRandomEnumValue<T>() {
+            T[] cs = (T[])Enum.GetValues((typeof(T)));
+            return cs[this.RandomSource.Next(0, cs.Length)];
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Color GetInverseColor(Color color) {
+            return Color.FromArgb(250, (Color.White.R - color.R), (Color.White.G - color.G), (int)color.B);
+        }
+
+        ///<summary>
+        ///Initializes a new instance of the CaptchaImage class.
+        ///</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public CaptchaImage() {
+            backgroundColors = new Color[] { Color.Orange, Color.Green, Color.Gold, Color.YellowGreen, Color.GreenYellow, Color.DeepPink, Color.CornflowerBlue, Color.FromArgb(255, 0, 200, 0) };
+            textColors = new Color[] { Color.Black, Color.Maroon, Color.Red, Color.Crimson };
+            RandomSource = new Random();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace VisualJS.Charts
+{
+    /// <summary>
+    /// How a chart series is drawn.
+    /// </summary>
+    public enum SerieType
+    {
+        Bar,
+        Line,
+        Point,
+        Pie,
+    }
+}

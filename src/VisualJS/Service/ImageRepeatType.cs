@@ -1,0 +1,13 @@
+namespace VisualJS.Service
+{
+    /// <summary>
+    /// How a background image tiles.
+    /// </summary>
+    public enum ImageRepeatType
+    {
+        NoRepeat,
+        RepeatX,
+        RepeatY,
+        RepeatXY
+    }
+}
