@@ -2,6 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using VisualJS.Service;
+using z;
 
 namespace Controls
 {

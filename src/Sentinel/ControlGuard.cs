@@ -79,12 +79,12 @@ namespace Sentinel
 		        }
 
 		        // The fallback starts as the first type. For a flagged request it becomes the last
-		        // type whose handler has apx set.
+		        // type whose handler has Resizable set.
 		        var fallbackType = FormRegistry.TrackedTypes [ 0 ];
 		        var hasUnflagged = false;
 		        var hasFlagged = false;
 		        for (var i = 0; i < FormRegistry.TypeHandlers.Length; i++)
-		            if (FormRegistry.TypeHandlers [ i ].apx)
+		            if (FormRegistry.TypeHandlers [ i ].Resizable)
 		            {
 		                if (flagged)
 		                    fallbackType = FormRegistry.TrackedTypes [ i ];
@@ -98,20 +98,20 @@ namespace Sentinel
 		            var rangeValue = default(int);
 		            if (Int32.TryParse(rangeText, out rangeValue))
 		            {
-		                // The first match wins. A flagged request only considers apx handlers when
-		                // any exist, and an unflagged one only considers non-apx handlers when any
+		                // The first match wins. A flagged request only considers Resizable handlers when
+		                // any exist, and an unflagged one only considers non-Resizable handlers when any
 		                // exist.
 		                for (var k = 0; k < FormRegistry.TypeHandlers.Length && !found; k++)
-		                    if (flagged || !hasUnflagged || !FormRegistry.TypeHandlers [ k ].apx)
-		                        if (!flagged || !hasFlagged || FormRegistry.TypeHandlers [ k ].apx)
+		                    if (flagged || !hasUnflagged || !FormRegistry.TypeHandlers [ k ].Resizable)
+		                        if (!flagged || !hasFlagged || FormRegistry.TypeHandlers [ k ].Resizable)
 		                        {
 		                            // A 0..0 range marks a catch-all fallback, and a zero Min or
 		                            // Max leaves that side open. For example, Min 0 and Max 800
 		                            // accept 500 but not 900.
-		                            if (FormRegistry.TypeHandlers [ k ].apw.Max == 0 && FormRegistry.TypeHandlers [ k ].apw.Min == 0)
+		                            if (FormRegistry.TypeHandlers [ k ].WidthSetting.Max == 0 && FormRegistry.TypeHandlers [ k ].WidthSetting.Min == 0)
 		                                fallbackType = FormRegistry.TrackedTypes [ k ];
-		                            else if (FormRegistry.TypeHandlers [ k ].apw.Min == 0 || rangeValue >= FormRegistry.TypeHandlers [ k ].apw.Min)
-		                                if (rangeValue <= FormRegistry.TypeHandlers [ k ].apw.Max || FormRegistry.TypeHandlers [ k ].apw.Max == 0)
+		                            else if (FormRegistry.TypeHandlers [ k ].WidthSetting.Min == 0 || rangeValue >= FormRegistry.TypeHandlers [ k ].WidthSetting.Min)
+		                                if (rangeValue <= FormRegistry.TypeHandlers [ k ].WidthSetting.Max || FormRegistry.TypeHandlers [ k ].WidthSetting.Max == 0)
 		                                {
 		                                    formType = FormRegistry.TrackedTypes [ k ];
 		                                    found = true;

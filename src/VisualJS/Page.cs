@@ -6,6 +6,7 @@ namespace VisualJS {
     using VisualJS.Kernel;
     using VisualJS.Service;
     using VisualJS.Web.Forms;
+    using z;
     
     
     /// <summary>

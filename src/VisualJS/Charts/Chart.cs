@@ -268,11 +268,12 @@ namespace VisualJS.Charts
 
         public int GetClickedPointIndex()
         {
-            // Returns -1 when the marker is missing or nothing follows it; if parsing fails,
-            // TryParse sets the index to 0.
-            int i = this.panel.clickedData.IndexOf("Pi_");
-            if (i <= 0 || i + 2 == this.panel.clickedData.Length) return -1; //error or cancel
-            int.TryParse(this.panel.clickedData.Substring(i + 2, this.panel.clickedData.Length - (2 + i)), out i);
+            // The point index follows the "_P_" marker, as in GetClickedSerieName. Returns -1
+            // when the marker is missing or nothing follows it; if parsing fails, TryParse sets
+            // the index to 0.
+            int i = this.panel.clickedData.IndexOf("_P_");
+            if (i <= 0 || i + 3 == this.panel.clickedData.Length) return -1; //error or cancel
+            int.TryParse(this.panel.clickedData.Substring(i + 3), out i);
             return i;
         }
 

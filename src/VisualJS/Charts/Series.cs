@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 
 using VisualJS.Web.Forms;
-using VisualJS.Web.Controls;
 using System.Runtime.CompilerServices;
 
 namespace VisualJS.Charts {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text;
-using P = PokeIn.POKEIN;
 using PokeIn.Comet;
 using System.ComponentModel;
 using System.Security;

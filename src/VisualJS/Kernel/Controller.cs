@@ -67,8 +67,8 @@ namespace VisualJS.Kernel {
 
             try {
                 Panel pnl = (Panel)ret;
-                pnl.nd.isInvalidated = false;
-                pnl.nd.Draw();
+                pnl.chart.drawn = false;
+                pnl.chart.Draw();
             } catch {
             }
         }
@@ -79,6 +79,7 @@ namespace VisualJS.Kernel {
         /// <param name="fn">Fullname as string of the <see cref="T:VisualJS.Web.Forms.Form" /> derived class.</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Open(string fn) {
+            System.Threading.Thread.SetData(System.Threading.Thread.GetNamedDataSlot("VJS_FRAMEID"), this.HostForm.ds);
             if (Page.FormOpenHandler == null) { return; }
             if (fn.StartsWith("::VisualJS$")) {
                 try {
@@ -393,6 +394,7 @@ namespace VisualJS.Kernel {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Delegate(string target, string value) {
+            System.Threading.Thread.SetData(System.Threading.Thread.GetNamedDataSlot("VJS_FRAMEID"), this.HostForm.ds);
             if (target == "0") {
                 MessageBoxCallback mc;
                 lock (MessageBox.callbacksByHandler) {
@@ -423,6 +425,7 @@ namespace VisualJS.Kernel {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetControl(string c, out object e) {
+            System.Threading.Thread.SetData(System.Threading.Thread.GetNamedDataSlot("VJS_FRAMEID"), this.HostForm.ds);
             if (string.IsNullOrEmpty(c)) {
                 e = null;
             } else if (c == "frm" || c == this.HostForm.Name) {

@@ -1,5 +1,6 @@
 namespace VisualJS.Kernel { 
     using Comet.Sessions;
+    using z;
     
     
     /// <summary>
