@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Web;
+using System.Web.Hosting;
 using System.Web.Script.Serialization;
 using Xunit;
 
@@ -20,7 +21,7 @@ namespace VisualJS.Tests
         public static string Get(string query)
         {
             StringWriter writer = new StringWriter();
-            HttpContext.Current = new HttpContext(new HttpRequest("Handler.aspx", "http://localhost/Handler.aspx?" + query, query), new HttpResponse(writer));
+            HttpContext.Current = new HttpContext(new SimpleWorkerRequest("/", Path.GetTempPath(), "Handler.aspx", query, writer));
             try
             {
                 VisualJS.Page.Handle();

@@ -58,6 +58,11 @@ namespace VisualJS.Tests
             Seen.Add("Label " + index + " " + value);
         }
 
+        public void PrintImage()
+        {
+            new PrintDocument().Print(new System.Drawing.Bitmap(4, 3), "Report");
+        }
+
         public void Title()
         {
             VisualJS.Page.DocumentTitle("Title of " + Text);
