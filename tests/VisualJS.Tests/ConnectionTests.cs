@@ -135,17 +135,17 @@ namespace VisualJS.Tests
             var page = new System.Web.UI.Page();
             var control = new PageControl { ID = "app", HandlerURL = "Handler.aspx", FormName = "Sample.MainForm, Sample" };
             page.Controls.Add(control);
-            control.Init();
+            control.Start();
             Assert.True(page.ClientScript.IsStartupScriptRegistered(typeof(VisualJSControl), App.Key(19646) + control.ClientID));
             var empty = new PageControl { ID = "empty" };
             page.Controls.Add(empty);
-            empty.Init();
+            empty.Start();
             Assert.False(page.ClientScript.IsStartupScriptRegistered(typeof(VisualJSControl), App.Key(19646) + empty.ClientID));
         }
 
         class PageControl : VisualJSControl
         {
-            public void Init() { OnInit(EventArgs.Empty); }
+            public void Start() { OnInit(EventArgs.Empty); }
         }
 
         class Extended : VisualJS.Service.IExtendedControl
