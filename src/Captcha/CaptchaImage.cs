@@ -74,7 +74,7 @@ namespace Captcha {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void Dispose(bool disposing) {
-            if (disposing) {
+            if (disposing && currentImage != null) {
                 currentImage.Dispose();
             }
         }
@@ -100,10 +100,11 @@ namespace Captcha {
             HatchBrush c2 = new HatchBrush(GetRandomEnumValue<HatchStyle>(), GetInverseColor(backgroundColors[random.Next(0, 7)]), Color.White);
             c.FillRectangle(c2, rect);
             float n2 = 140f;
-            Font font;
+            Font font = null;
             SizeF sizeF;
             do {
                 n2 -= 1f;
+                if (font != null) font.Dispose();
                 font = new Font(fontname, n2);
                 sizeF = c.MeasureString(captchaText, font);
             } while (sizeF.Width > rect.Width);
@@ -114,9 +115,11 @@ namespace Captcha {
             Matrix matrix = new Matrix();
             matrix.Translate(0f, 0f);
             graphicsPath.Warp(dstPoints, rect, matrix, WarpMode.Perspective, 30f);
+            c2.Dispose();
             c2 = new HatchBrush(GetRandomEnumValue<HatchStyle>(), textColors[random.Next(0, 3)], Color.Black);
             c.FillPath(c2, graphicsPath);
             Color c4 = backgroundColors[random.Next(0, 7)];
+            c2.Dispose();
             c2 = new HatchBrush(GetRandomEnumValue<HatchStyle>(), c4, GetInverseColor(c4));
             int num = Math.Max(rect.Width, rect.Height);
             int num2 = (int)((rect.Width * rect.Height) / 70f);
@@ -130,6 +133,9 @@ namespace Captcha {
             }
             font.Dispose();
             c2.Dispose();
+            c3.Dispose();
+            graphicsPath.Dispose();
+            matrix.Dispose();
             c.Dispose();
             if (currentImage != null) {
                 try {
@@ -167,7 +173,7 @@ namespace Captcha {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private Color GetInverseColor(Color color) {
-            return Color.FromArgb(250, (Color.White.R - color.R), (Color.White.G - color.G), (int)color.B);
+            return Color.FromArgb(250, (Color.White.R - color.R), (Color.White.G - color.G), (Color.White.B - color.B));
         }
 
         ///<summary>

@@ -121,20 +121,23 @@ namespace System
 					string resourceTarget=key;
 					
 					VisualJS.Web.Forms.PictureBox.ImageType imgType=VisualJS.Web.Forms.PictureBox.ImageType.PNG;
+					// Each read of Images[index] makes a new copy, so it is read once and the copy
+					// disposed once encoded.
+					Image img=imList.Images[index];
 					// JPEG and GIF keep their format and anything else is encoded as PNG. The
 					// value 95 is passed to the encoder.
-					if (imList.Images[index].RawFormat==System.Drawing.Imaging.ImageFormat.Jpeg)
+					if (img.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Jpeg))
 					{
 						imgType=VisualJS.Web.Forms.PictureBox.ImageType.JPG;
 					}
-					else if (imList.Images[index].RawFormat==System.Drawing.Imaging.ImageFormat.Gif)
+					else if (img.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Gif))
 					{
 						imgType=VisualJS.Web.Forms.PictureBox.ImageType.GIF;
 					}
 					
-					Image img=imList.Images[index];
 					byte[] src=null;
 					global::Imaging.ImageCodecs.EncodeImage(img,out src,95,imgType);
+					img.Dispose();
 					// The resource name is the Tag followed by the index, so tag "icons" with
 					// index 3 becomes "icons3". Because of this, different lists must not share a
 					// Tag.

@@ -102,12 +102,16 @@ namespace VisualJS {
                         form}));
             try {
                 // A throwaway instance is created and shown only to capture its screen size, touch
-                // preference and output. It is disposed straight away.
+                // preference and output. It is disposed straight away, even when Show fails.
                 aux = ((VisualJS.Web.Forms.Form)(System.Activator.CreateInstance(form, ResourceStrings.awr(55058))));
                 FormRegistry.TypeHandlers = ((ScreenInfo[])(new ScreenInfo[] {
                             new ScreenInfo(aux.PreferredScreenSize, aux.TouchPreferred)}));
-                aux.Show(ResourceStrings.awr(55066), true);
-                aux.Dispose();
+                try {
+                    aux.Show(ResourceStrings.awr(55066), true);
+                }
+                finally {
+                    aux.Dispose();
+                }
             }
             catch (System.Exception ex) {
                 s = "";
@@ -148,8 +152,12 @@ namespace VisualJS {
                     VisualJS.Web.Forms.Form instance;
                     instance = ((VisualJS.Web.Forms.Form)(System.Activator.CreateInstance(formType, ResourceStrings.awr(55456))));
                     FormRegistry.TypeHandlers[i++] = new ScreenInfo(instance.PreferredScreenSize, instance.TouchPreferred);
-                    instance.Show(ResourceStrings.awr(55464), true);
-                    instance.Dispose();
+                    try {
+                        instance.Show(ResourceStrings.awr(55464), true);
+                    }
+                    finally {
+                        instance.Dispose();
+                    }
                 }
             }
             catch (System.Exception ex) {
@@ -220,9 +228,8 @@ namespace VisualJS {
         }
         
         public static void RedirectPage(string clientId, string url) {
-            // The url is put into the redirect script without escaping. A quote in the url would
-            // break the command.
-            PokeIn.Comet.CometWorker.SendToClient(clientId, (ResourceStrings.awr(55962) + (url + ResourceStrings.awr(56034))));
+            // The url is escaped for a script string, so a quote in it can't end the command.
+            PokeIn.Comet.CometWorker.SendToClient(clientId, (ResourceStrings.awr(55962) + (System.Web.HttpUtility.JavaScriptStringEncode(url) + ResourceStrings.awr(56034))));
         }
         
         /// <summary>

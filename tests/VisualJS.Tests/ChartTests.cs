@@ -31,12 +31,16 @@ namespace VisualJS.Tests
         {
             chart.AddUpdateSerie("sales");
             chart.XAxis.Ticks = 5;
+            chart.YAxis.FormatterFunction = "v";
+            chart["dropped"][SerieType.Point].Show = true;
+            chart.RemoveSerie("dropped");
             Assert.Empty(client.Listen());
             chart.Draw();
             chart.Draw();
             List<string> messages = client.Listen();
             Assert.Single(messages);
-            Assert.StartsWith("box.chart.init([[[{x:1,y:10}],Line:{markers:true,steps:false,fill:0}}],[\"sales\"],{chart:{", messages[0]);
+            Assert.StartsWith("box.chart.init([{data:[{x:1,y:10}],Line:{markers:true,steps:false,fill:0}}],[\"sales\"],{chart:{", messages[0]);
+            Assert.EndsWith(",yLabel:'v'}})", messages[0]);
         }
 
         [Fact]
@@ -48,7 +52,7 @@ namespace VisualJS.Tests
             chart.AddUpdateSerie("sales", false);
             chart.RemoveSerie("unknown");
             chart.RemoveSerie("sales");
-            Assert.Equal(new[] { "box.chart.addUpdateSerie(\"sales\",[Line:{markers:true,steps:false,fill:0}legend:'Sales'})", "box.chart.removeSerie(\"sales\")" }, client.Listen());
+            Assert.Equal(new[] { "box.chart.addUpdateSerie(\"sales\",{Line:{markers:true,steps:false,fill:0},legend:'Sales'})", "box.chart.removeSerie(\"sales\")" }, client.Listen());
         }
 
         [Fact]
@@ -111,7 +115,11 @@ namespace VisualJS.Tests
             pie.InnerRadius = 0.5f;
             pie.LabelRadius = 0.2f;
             chart["share"].Items.Add(new ChartData(40, "Say \"hi\""));
-            Assert.Equal("[[{label:\"Say \\\"hi\\\"\",y:40}],},Arc:Pie:{markers:false,ratio:0.5,label:{percentOffset:0.2}}}}", chart.BuildSerieJson("share"));
+            Assert.Equal("{data:[{label:\"Say \\\"hi\\\"\",y:40}],Arc:{Pie:{markers:false,ratio:0.5,label:{percentOffset:0.2}}}}", chart.BuildSerieJson("share"));
+            chart["mixed"][SerieType.Line].Show = true;
+            chart["mixed"][SerieType.Pie].PieLabelFormatter = "%";
+            chart["mixed"].Label = "Mix";
+            Assert.Equal("{Line:{markers:true,steps:false,fill:0},Arc:{Pie:{markers:false,label:{unit:'%'}}},legend:'Mix'}", chart.BuildSerieJson("mixed", false));
         }
     }
 }

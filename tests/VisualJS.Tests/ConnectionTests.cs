@@ -20,7 +20,8 @@ namespace VisualJS.Tests
             Assert.Equal(client.Id, seen.ClientId);
             Assert.Contains("var TestForm=VisualJS.Form({name:\"TestForm\",kind:\"Form\"", client.Code);
             Assert.Contains("{name:\"boxéinner\",kind:\"Panel\"", client.Code);
-            Assert.Contains("ctxMnInstance_TestFormCtx", client.Code);
+            Assert.Contains("ctxMnInstance_TestFormCtx = { name: 'TestFormCtx', menuItems: [], parentSignature: ' TestForm ', trackedParentSignature: false };"
+                + "ctxMnInstance_TestFormCtx.menuItems[0] = { text: \"Open\", icon: '', enabled: true, subMenu: [ ] };ctxMnInstance_TestFormCtx;var len = TestForm.length;", client.Code);
             Assert.Same(seen, TestForm.Last.GetConnectionDetails());
             Assert.Equal(client.Id, TestForm.Last.ClientID);
             client.Close();
@@ -86,10 +87,10 @@ namespace VisualJS.Tests
             Client client = App.Start();
             Assert.Contains(client.Call("CallMT0", "frm", "Title"), m => m.Contains("Title of Test"));
             VisualJS.Page.DocumentTitle("Direct", client.Id);
-            VisualJS.Page.RedirectPage(client.Id, "/next");
+            VisualJS.Page.RedirectPage(client.Id, "/next?q='x'");
             List<string> messages = client.Listen();
             Assert.Contains(messages, m => m.Contains("Direct"));
-            Assert.Contains(messages, m => m.Contains("/next"));
+            Assert.Contains(messages, m => m.Contains("/next?q=\\u0027x\\u0027"));
             VisualJS.Page.SetAPPVersion(12);
             Assert.Equal("12", VisualJS.Kernel.ComponentRegister.GetText(App.Key(56042)));
             bool committed = false;

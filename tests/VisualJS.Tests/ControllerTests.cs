@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using VisualJS.Web.Forms;
@@ -81,6 +82,7 @@ namespace VisualJS.Tests
             form.OnCallBack = () => called = true;
             client.Call("CallMT0", "frm", "vjThreadMethod9");
             client.Call("CallMT2", "frm", "Add", "2", "0.5");
+            Assert.Contains("Hackers not allowed", Assert.ThrowsAny<Exception>(() => client.Call("CallMT0", "frm", "OnLoad")).Message);
             Assert.True(called);
             Assert.Equal(new[] { "Add 2.5" }, form.Seen);
         }
@@ -101,6 +103,11 @@ namespace VisualJS.Tests
             List<string> answer = client.Call("Open", "::VisualJS$" + secret);
             Assert.Contains(answer, m => m.StartsWith("var AnyForm=VisualJS.Form(") && m.EndsWith("AnyForm.show(\"target\")"));
             Assert.Contains(client.Id, Comet.Sessions.FormRegistry.FormsByName["AnyForm"].Keys);
+            VisualJS.Web.Forms.Form opened = Comet.Sessions.FormRegistry.FormsByName["AnyForm"][client.Id].Single(), active;
+            Comet.Sessions.FormRegistry.MarkActiveForm(client.Id, form.cw);
+            Comet.Sessions.FormRegistry.MarkActiveForm(client.Id, opened.cw);
+            Comet.Sessions.FormRegistry.FindMarkedForm(client.Id, out active);
+            Assert.Same(opened, active);
         }
 
         [Fact]
@@ -154,12 +161,15 @@ namespace VisualJS.Tests
         {
             var menu = (VisualJS.Web.Forms.ContextMenu)form.ContextMenu;
             menu.SetIcon(form.OpenItem, "open.png");
-            Assert.Contains(client.Listen(), m => m.StartsWith("ctxMnInstance_TestFormCtx.") && m.Contains("icon: 'open.png'"));
+            Assert.Equal(new[] { "ctxMnInstance_TestFormCtx.menuItems[0] = { text: \"Open\", icon: 'open.png', enabled: true, subMenu: [ ] };" }, client.Listen());
             menu.RemoveIcon(form.OpenItem);
             menu.UpdateMenuItemOnClient(form.OpenItem);
             Assert.Contains(client.Listen(), m => m.Contains("icon: ''"));
             client.Call("Menu", "TestFormCtx", "m-0", "1", "2");
             Assert.Equal(new[] { "Menu" }, form.Seen);
+            var nested = new VisualJS.Web.Forms.ContextMenu();
+            nested.MenuItems.Add("File").MenuItems.AddRange(new[] { new MenuItem("New"), new MenuItem("Save") });
+            Assert.Contains("ctxMnInstance_m.menuItems[0].subMenu[1] = { text: \"Save\"", Menus.ContextMenuScripts.GetMenuScript(nested, "m", "p"));
         }
 
         [Fact]

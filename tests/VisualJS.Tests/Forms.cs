@@ -106,7 +106,7 @@ namespace VisualJS.Tests
                 if (forms.Length == 1) VisualJS.Page.CreateApplication(forms[0]);
                 else VisualJS.Page.CreateApplication(forms);
             });
-            Assert.IsType<ArgumentNullException>(ex);
+            Assert.Equal("Content Not Found!", ex.Message);
         }
 
         public static Client Start(params Type[] forms)

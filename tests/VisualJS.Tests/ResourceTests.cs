@@ -40,6 +40,10 @@ namespace VisualJS.Tests
             Assert.Equal("12", ComponentRegister.GetText("both"));
             Assert.False(ResourceManager.IsResourceExist("one"));
             Assert.Throws<Exception>(() => ComponentRegister.Merge(new[] { "two" }, "both", "text/plain", Encoding.UTF8));
+            ComponentRegister.SetText("three", "3", Encoding.UTF8);
+            Assert.Throws<Exception>(() => ComponentRegister.Merge(new[] { "three", "missing" }, "partial", "text/plain", Encoding.UTF8));
+            Assert.Equal("3", ComponentRegister.GetText("three"));
+            Assert.False(ResourceManager.IsResourceExist("partial"));
 
             byte[] data;
             ComponentRegister.ReadEmbeddedResource(typeof(ResourceTests).Assembly, out data, "nothing");
@@ -69,7 +73,7 @@ namespace VisualJS.Tests
             Settings.ChartSupport = true;
             Assert.True(Settings.ChartSupport && Settings.JQuerySupport);
             Settings.ChartSupport = false;
-            Assert.IsType<ArgumentNullException>(Record.Exception(() => Settings.ActiveTheme = Theme.Black));
+            Assert.Equal("Content Not Found!", Record.Exception(() => Settings.ActiveTheme = Theme.Black).Message);
             Assert.Equal(Theme.Black, Settings.ActiveTheme);
 
             FormRegistry.CachedScript = "forms";
@@ -92,8 +96,8 @@ namespace VisualJS.Tests
             var timer = new VisualJS.Web.Forms.Timer { Interval = 10 };
             int ticks = 0;
             int thread = 0;
-            timer.Tick += (s, e) => { ticks++; thread = System.Threading.Thread.CurrentThread.ManagedThreadId; };
             timer.Start();
+            timer.Tick += (s, e) => { ticks++; thread = System.Threading.Thread.CurrentThread.ManagedThreadId; };
             Assert.True(timer.Enabled);
             App.WaitFor(() => ticks >= 2);
             timer.Stop();
@@ -137,7 +141,7 @@ namespace VisualJS.Tests
             list.Insert(0, "c");
             list.EndUpdate();
             list.Clear();
-            Assert.Equal(2, control.Updates);
+            Assert.Equal(3, control.Updates);
             Assert.Empty(list);
         }
 

@@ -106,17 +106,18 @@ namespace Comet.Sessions
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static void BroadcastToGroup(string controlName, ref string eventName, ref object eventArgs)
         {
+            Dictionary<string, HashSet<Form>> formsOfName;
             lock (FormRegistry.FormsByName)
             {
-                if (!FormRegistry.FormsByName.ContainsKey(controlName))
+                if (!FormRegistry.FormsByName.TryGetValue(controlName, out formsOfName))
                 {
                     return;
                 }
             }
 
-            lock (FormRegistry.FormsByName[controlName])
+            lock (formsOfName)
             {
-                foreach (HashSet<Form> forms in FormRegistry.FormsByName[controlName].Values)
+                foreach (HashSet<Form> forms in formsOfName.Values)
                 {
                     foreach (Form form in forms)
                     {
@@ -134,16 +135,17 @@ namespace Comet.Sessions
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static void BroadcastFromForm(Form sender, ref string eventName, ref object eventArgs)
         {
+            Dictionary<string, HashSet<Form>> formsOfName;
             lock (FormRegistry.FormsByName)
             {
-                if (!FormRegistry.FormsByName.ContainsKey(sender.Name))
+                if (!FormRegistry.FormsByName.TryGetValue(sender.Name, out formsOfName))
                 {
                     return;
                 }
             }
-            lock (FormRegistry.FormsByName[sender.Name])
+            lock (formsOfName)
             {
-                foreach (HashSet<Form> forms in FormRegistry.FormsByName[sender.Name].Values)
+                foreach (HashSet<Form> forms in formsOfName.Values)
                 {
                     foreach (Form form in forms)
                     {
@@ -183,23 +185,25 @@ namespace Comet.Sessions
                 }
             }
 
+            Dictionary<string, HashSet<Form>> formsOfName;
             lock (FormRegistry.FormsByName)
             {
-                if (!FormRegistry.FormsByName.ContainsKey(forms.Name))
+                if (!FormRegistry.FormsByName.TryGetValue(forms.Name, out formsOfName))
                 {
-                    FormRegistry.FormsByName.Add(forms.Name, new Dictionary<string, HashSet<Form>>());
+                    formsOfName = new Dictionary<string, HashSet<Form>>();
+                    FormRegistry.FormsByName.Add(forms.Name, formsOfName);
                 }
             }
 
-            // The per-name dictionary was created under the outer lock above, so reading it here
-            // by key cannot miss.
-            lock (FormRegistry.FormsByName[forms.Name])
+            // The per-name dictionary is taken under the outer lock above, so no other thread's
+            // change of the outer dictionary is read here.
+            lock (formsOfName)
             {
-                if (!FormRegistry.FormsByName[forms.Name].ContainsKey(sid))
+                if (!formsOfName.ContainsKey(sid))
                 {
-                    FormRegistry.FormsByName[forms.Name].Add(sid, new HashSet<Form>());
+                    formsOfName.Add(sid, new HashSet<Form>());
                 }
-                FormRegistry.FormsByName[forms.Name][sid].Add(forms);
+                formsOfName[sid].Add(forms);
             }
         }
 
@@ -216,11 +220,19 @@ namespace Comet.Sessions
             {
                 FormRegistry.FormsByBucket[sidNumber].TryGetValue(sid, out instantForms);
             }
-            lock (FormRegistry.FormsByName[forms.Name])
+            Dictionary<string, HashSet<Form>> formsOfName;
+            lock (FormRegistry.FormsByName)
             {
-                if (FormRegistry.FormsByName[forms.Name].ContainsKey(sid))
+                FormRegistry.FormsByName.TryGetValue(forms.Name, out formsOfName);
+            }
+            if (formsOfName != null)
+            {
+                lock (formsOfName)
                 {
-                    FormRegistry.FormsByName[forms.Name][sid].Remove(forms);
+                    if (formsOfName.ContainsKey(sid))
+                    {
+                        formsOfName[sid].Remove(forms);
+                    }
                 }
             }
 
@@ -265,24 +277,24 @@ namespace Comet.Sessions
 
             if (instantForms != null)
             {
-                string[] keys;
+                Dictionary<string, HashSet<Form>>[] formsOfNames;
                 lock (FormRegistry.FormsByName)
                 {
-                    // The name keys are copied under the outer lock so the loop below can take
-                    // each per-name lock without holding the outer one or enumerating a collection
-                    // that other threads may change.
-                    keys = new string[FormRegistry.FormsByName.Keys.Count];
-                    FormRegistry.FormsByName.Keys.CopyTo(keys, 0);
+                    // The per-name dictionaries are copied under the outer lock so the loop below
+                    // can take each per-name lock without holding the outer one or reading a
+                    // collection that other threads may change.
+                    formsOfNames = new Dictionary<string, HashSet<Form>>[FormRegistry.FormsByName.Values.Count];
+                    FormRegistry.FormsByName.Values.CopyTo(formsOfNames, 0);
                 }
-                foreach (var key in keys)
+                foreach (var formsOfName in formsOfNames)
                 {
-                    lock (FormRegistry.FormsByName[key])
+                    lock (formsOfName)
                     {
-                        if (FormRegistry.FormsByName[key].ContainsKey(sid))
+                        if (formsOfName.ContainsKey(sid))
                         {
-                            FormRegistry.FormsByName[key][sid].Clear();
+                            formsOfName[sid].Clear();
                         }
-                        FormRegistry.FormsByName[key].Remove(sid);
+                        formsOfName.Remove(sid);
                     }
                 }
                 lock (instantForms)
@@ -350,7 +362,7 @@ namespace Comet.Sessions
                         }
                         else
                         {
-                            form.IsActive = false;
+                            form.dc = false;
                         }
                     }
                 }
@@ -376,8 +388,8 @@ namespace Comet.Sessions
             {
                 lock (instantForms)
                 {
-                    // Returns the first form whose dc flag is set, in dictionary enumeration
-                    // order. MarkActiveForm only ever sets dc, so more than one form can carry it.
+                    // Returns the form whose dc flag is set; MarkActiveForm sets it on one form and
+                    // clears it on the client's others.
                     foreach (Form form in instantForms.Values)
                     {
                         if (form.dc)

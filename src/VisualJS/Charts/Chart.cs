@@ -149,7 +149,7 @@ namespace VisualJS.Charts
         }
 
         /// <summary>
-        /// Builds the script literal for one series: an optional data array, then one option block
+        /// Builds the script object for one series: an optional data array, then one option block
         /// per type, with pie options collected separately and appended last as Arc.
         /// </summary>
         internal string BuildSerieJson(string c, bool sendData = true)
@@ -159,12 +159,12 @@ namespace VisualJS.Charts
             if (serie.seriesByType.Count == 0)
                 throw new Exception(c + " serie does not have a valid type!");
 
-            string str = "[";
+            string str = "{";
 
             if (sendData)
             {
                 //parse the data items
-                str += "[";
+                str += "data:[";
                 int count = 0;
                 foreach (ChartData data in serie.Items)
                 {
@@ -183,9 +183,9 @@ namespace VisualJS.Charts
             int i = 0;
             foreach (SerieType serieType in serie.seriesByType.Keys)
             {
-                // The separator depends on i, which counts only non-pie blocks, so a pie block
-                // placed first adds no stray comma.
-                if (i > 0) str += ",";
+                // The separator depends on i, which counts only non-pie blocks, and a pie block
+                // adds none, so it leaves no stray comma wherever it is placed.
+                if (i > 0 && serieType != SerieType.Pie) str += ",";
 
                 string subStr="";
                 Serie aSerie = serie[serieType];
@@ -216,7 +216,7 @@ namespace VisualJS.Charts
                         {
                             subStr += ",label:{";
                             subStr += (Math.Abs(aSerie.labelRadius + 1) > 0.1f) ? "percentOffset:" + aSerie.labelRadius : "";
-                            subStr += (aSerie.pieLabelFormatter != "") ? ",unit:'" + aSerie.pieLabelFormatter : "";
+                            subStr += (aSerie.pieLabelFormatter != "") ? (subStr.EndsWith("{") ? "" : ",") + "unit:'" + aSerie.pieLabelFormatter + "'" : "";
                             subStr += "}";
                         }
                         subStr += (aSerie.strokeColor != Color.White) ? ",labelColor:'" + aSerie.strokeColor.ToWebColor() + "'" : "";
@@ -242,17 +242,16 @@ namespace VisualJS.Charts
 
             if (pieStr != "")
             {
-                // Closes the last open block before Arc, unless the string already ends with a
-                // closing brace.
-                if (!str.EndsWith("}"))
-                    str += "}";
-                str += ",Arc:" + pieStr + "}";
+                // Arc follows the data or the last block, with a comma after a block.
+                if (str.EndsWith("}"))
+                    str += ",";
+                str += "Arc:{" + pieStr + "}";
             }
 
             if (serie.lineColor != Color.Transparent)
-                str += "fillColor:'" + serie.lineColor.ToWebColor() + "'";
+                str += ",fillColor:'" + serie.lineColor.ToWebColor() + "'";
             if (serie.label != "")
-                str += "legend:'" + serie.label + "'";
+                str += ",legend:'" + serie.label + "'";
             str += "}";
             return str;
         }
@@ -326,8 +325,8 @@ namespace VisualJS.Charts
                 prevStr += ",yLabelFormatter:" + this.verticalAxis.TimeFormatValue.Replace("$x", "_X") + "";
             if (this.horizontalAxis.MonthNameList != null) prevStr += ",xGridPositions:" + PokeIn.JSON.ArrayTo(this.horizontalAxis.MonthNameList);
             if (this.verticalAxis.MonthNameList != null) prevStr += ",yGridPositions:" + PokeIn.JSON.ArrayTo(this.verticalAxis.MonthNameList);
-            if (this.horizontalAxis.FormatterValue != "") prevStr += ",xLabel:'" + this.horizontalAxis.FormatterValue;
-            if (this.verticalAxis.FormatterValue != "") prevStr += ",yLabel:'" + this.verticalAxis.FormatterValue;
+            if (this.horizontalAxis.FormatterValue != "") prevStr += ",xLabel:'" + this.horizontalAxis.FormatterValue + "'";
+            if (this.verticalAxis.FormatterValue != "") prevStr += ",yLabel:'" + this.verticalAxis.FormatterValue + "'";
 
             //check if any serie is a pie
             foreach (Series s in this.seriesByName.Values)
@@ -356,10 +355,9 @@ namespace VisualJS.Charts
 
         public void RemoveSerie(string serieName)
         {
-            if (!this.drawn) return;
-            // Only names that were actually removed are reported to the page, so removing an
-            // unknown series does nothing.
-            if (seriesByName.Remove(serieName))
+            // Only names that were actually removed are reported to the page, and only once it
+            // is drawn, so removing an unknown series does nothing.
+            if (seriesByName.Remove(serieName) && this.drawn)
                 this.panel.ExecJS("removeSerie", serieName);
         }
 

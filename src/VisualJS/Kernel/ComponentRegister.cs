@@ -166,15 +166,17 @@ namespace VisualJS.Kernel
 
             for (int i = 0; i < resources.Length; i++)
             {
-                ResourceManager.GetBytes(resources[i], ResourceType.TEXT, out data);
-                dr.Append(encoding.GetString(data));
-                // Each source is deleted right after it is read; a failure partway leaves earlier
-                // sources gone and nothing merged.
-                ResourceManager.DeleteResource(resources[i]);
+                // A missing source fails as GetText does, before anything is deleted.
+                dr.Append(GetText(resources[i], encoding));
             }
             // Sources are joined in array order with no separator between them.
             data = encoding.GetBytes(dr.ToString());
             ResourceManager.AddResource(ref data, newName, ResourceType.TEXT, mime, "Merged Resource Content");
+            // The sources are deleted only once the merged resource holds their content.
+            for (int i = 0; i < resources.Length; i++)
+            {
+                ResourceManager.DeleteResource(resources[i]);
+            }
         }
 
         /// <summary>

@@ -144,8 +144,11 @@ namespace VisualJS.Kernel {
             MethodInfo mi = c.GetMethod(parameter);
             PropertyInfo prop = c.GetProperty("CallingGarbage", BindingFlags.Instance | BindingFlags.NonPublic);
             prop.SetValue(ret, true, null);
-            mi.Invoke(ret, new object[] { index, value });
-            prop.SetValue(ret, false, null);
+            try {
+                mi.Invoke(ret, new object[] { index, value });
+            } finally {
+                prop.SetValue(ret, false, null);
+            }
         }
 
         /// <summary>
@@ -212,27 +215,28 @@ namespace VisualJS.Kernel {
             } catch {
                 throw new Exception("Hackers not allowed - " + method);
             }
+            // Only the control's public methods may be called, as only its public properties
+            // may be set.
             if (mi == null) {
-                try {
-                    mi = c.GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-                } catch {
-                    throw new Exception("Hackers not allowed #2 - " + method);
-                }
+                throw new Exception("Hackers not allowed #2 - " + method);
             }
             ParameterInfo[] param = mi.GetParameters();
             PropertyInfo prop = c.GetProperty("CallingGarbage", BindingFlags.Instance | BindingFlags.NonPublic);
             if (prop != null) { prop.SetValue(ret, true, null); }
 
-            int i = param.Length;
-            object[] args = new object[i];
-            i = 0;
-            if (p1 != null) { Controller.ConvertAndStoreArg(ref args, ref i, ref p1, param[i].ParameterType); }
-            if (p2 != null) { Controller.ConvertAndStoreArg(ref args, ref i, ref p2, param[i].ParameterType); }
-            if (p3 != null) { Controller.ConvertAndStoreArg(ref args, ref i, ref p3, param[i].ParameterType); }
-            if (p4 != null) { Controller.ConvertAndStoreArg(ref args, ref i, ref p4, param[i].ParameterType); }
-            if (p5 != null) { Controller.ConvertAndStoreArg(ref args, ref i, ref p5, param[i].ParameterType); }
-            mi.Invoke(ret, args);
-            if (prop != null) { prop.SetValue(ret, false, null); }
+            try {
+                int i = param.Length;
+                object[] args = new object[i];
+                i = 0;
+                if (p1 != null) { Controller.ConvertAndStoreArg(ref args, ref i, ref p1, param[i].ParameterType); }
+                if (p2 != null) { Controller.ConvertAndStoreArg(ref args, ref i, ref p2, param[i].ParameterType); }
+                if (p3 != null) { Controller.ConvertAndStoreArg(ref args, ref i, ref p3, param[i].ParameterType); }
+                if (p4 != null) { Controller.ConvertAndStoreArg(ref args, ref i, ref p4, param[i].ParameterType); }
+                if (p5 != null) { Controller.ConvertAndStoreArg(ref args, ref i, ref p5, param[i].ParameterType); }
+                mi.Invoke(ret, args);
+            } finally {
+                if (prop != null) { prop.SetValue(ret, false, null); }
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -341,7 +345,7 @@ namespace VisualJS.Kernel {
                 if (isint) {
                     prop.SetValue(ret, (int)pv, null);
                 } else {
-                    prop.SetValue(ret, pv, null);
+                    prop.SetValue(ret, Convert.ChangeType(pv, Nullable.GetUnderlyingType(mrt) ?? mrt), null);
                 }
                 prop2.SetValue(ret, false, null);
             } catch (Exception) {

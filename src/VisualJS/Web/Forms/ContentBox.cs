@@ -105,8 +105,8 @@ namespace VisualJS.Web.Forms
             }
 
             /// <summary>
-            /// Between BeginUpdate and EndUpdate, Add, Insert, Remove, RemoveAt and the setter skip
-            /// notifying; EndUpdate sends one notification. Calls do not nest: the first EndUpdate
+            /// Between BeginUpdate and EndUpdate, Add, Insert, Remove, RemoveAt, Clear and the setter
+            /// skip notifying; EndUpdate sends one notification. Calls do not nest: the first EndUpdate
             /// ends batching.
             /// </summary>
             public void BeginUpdate()
@@ -133,13 +133,11 @@ namespace VisualJS.Web.Forms
                 return this.Entries.Contains(value);
             }
 
-            /// <summary>
-            /// Clear does not notify the owner, even outside BeginUpdate, so the control is not
-            /// refreshed by it.
-            /// </summary>
             public void Clear()
             {
                 this.Entries .Clear();
+                if (!IsUpdating)
+                    Owner.NotifyContentChanged();
             }
 
             public int IndexOf(string value)

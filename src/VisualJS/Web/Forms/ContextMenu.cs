@@ -33,13 +33,13 @@ namespace VisualJS.Web.Forms
         {
             string instanceName = "ctxMnInstance_" + name;
             string s = instanceName + " = { name: '" + name + "', menuItems: [], parentSignature: ' "
-                + parentName.Split('é')[0].Trim() + " ', trackedParentSignature: false";
+                + parentName.Split('é')[0].Trim() + " ', trackedParentSignature: false };";
 
             if (m.MenuItems.Count > 0)
             {
-                s += BuildItemsScript("menuItems: [", instanceName, m.MenuItems, ref m);
+                s += BuildItemsScript("menuItems[", instanceName, m.MenuItems, ref m);
             }
-            s += instanceName + "" + "let len = ";
+            s += instanceName + ";" + "var len = ";
             s += parentName + ".length;";
 
             // Until this runs MenuName stays empty, and SendMenuItemUpdate sends nothing.
@@ -50,7 +50,7 @@ namespace VisualJS.Web.Forms
 
         /// <summary>
         /// Recurses into submenus by extending the index path, so a second child of item 0 gets the
-        /// path "menuItems:[0.subMenu[1".
+        /// path "menuItems[0].subMenu[1".
         /// </summary>
         internal static string BuildItemsScript(string indexString, string instanceName, Menu.MenuItemCollection c, ref ContextMenu m)
         {
@@ -59,7 +59,7 @@ namespace VisualJS.Web.Forms
 
             for (int i = 0; i < count; i++)
             {
-                s += instanceName + ".menuItems.";
+                s += instanceName + ".";
                 MenuItem item = c[i];
 
                 string iconUrl = "";
@@ -71,7 +71,7 @@ namespace VisualJS.Web.Forms
                 }
                 s += indexString + i.ToString() +
                     "] = { text: \"" + HttpUtility.JavaScriptStringEncode(item.Text) + "\", icon: '" + HttpUtility.JavaScriptStringEncode(iconUrl) + "'" +
-                    ", enabled: " + item.Enabled.ToString().ToLower() + ", subMenu: [ ";
+                    ", enabled: " + item.Enabled.ToString().ToLower() + ", subMenu: [ ] };";
 
                 // The tag records the item's index path; SendMenuItemUpdate depends on this prefix
                 // and throws for any item whose Tag was not set here.
@@ -80,7 +80,7 @@ namespace VisualJS.Web.Forms
                 int itemMenuItemsCount = item.MenuItems.Count;
                 if (itemMenuItemsCount > 0)
                 {
-                    s += BuildItemsScript(indexString + i.ToString() + ".subMenu[", instanceName, item.MenuItems, ref m);
+                    s += BuildItemsScript(indexString + i.ToString() + "].subMenu[", instanceName, item.MenuItems, ref m);
                 }
             }
 
@@ -113,14 +113,12 @@ namespace VisualJS.Web.Forms
                 string tag = item.Tag.ToString();
                 if (tag.StartsWith("SertV8.getDisabledContext_Tag_"))
                 {
-                    tag = tag.Replace("SertV8.getDisabledContext_Tag_", "ctxMnInstance_");
+                    tag = tag.Replace("SertV8.getDisabledContext_Tag_", "");
                 }
                 else
                 {
                     throw new Exception("ctx.UpdateMenuItemOnClient: ContextMenu.reactId and ContextMenu.contextMenuSetOnControl should only be set internally (VisualJS).");
                 }
-
-                tag += ".menuItems.";
 
                 string iconUrl = "";
 
@@ -132,7 +130,7 @@ namespace VisualJS.Web.Forms
                 tag = "ctxMnInstance_" + this.MenuName + "." + tag
                     + "] = { text: \"" + HttpUtility.JavaScriptStringEncode(item.Text) + "\", icon: '" + HttpUtility.JavaScriptStringEncode(iconUrl)
                     + "', enabled: " + item.Enabled.ToString().ToLower()
-                    + ", subMenu: [ ])";
+                    + ", subMenu: [ ] };";
 
                 ((IClientControl)this.HostControl).SendToClient(tag);
             }

@@ -32,7 +32,6 @@ namespace VisualJS.Web.Forms
         /// </summary>
         internal bool dq;
         internal bool dc;
-        internal bool IsActive;
         internal bool InMessageBoxClientString;
         internal ModuleQueue db = new ModuleQueue();
         /// <summary>

@@ -127,8 +127,9 @@ namespace VisualJS.Web.Forms
         /// <param name="pageTitle">Target Page Title</param>
         public void Print(int width, int height, Graphics gc, string pageTitle = "")
         {
-            // The Bitmap created here is never disposed by this method.
-            this.Print(new Bitmap(width, height, gc), pageTitle);
+            // Print encodes the image before it returns, so the Bitmap made here is disposed then.
+            using (Bitmap bitmap = new Bitmap(width, height, gc))
+                this.Print(bitmap, pageTitle);
         }
 
         /// <summary>

@@ -40,36 +40,36 @@ namespace VisualJS.Web.Forms
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal void CreateWorkerThread()
         {
-            workerThread = new Thread(new ThreadStart(DoTask));
+            // A background thread, so a running timer does not keep the process alive.
+            workerThread = new Thread(new ThreadStart(DoTask)) { IsBackground = true };
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void DoTask()
         {
-            if (tickHandler != null)
+            Thread.Sleep(Interval);
+            // Stopping during the first wait means no tick is ever raised.
+            if (!isRunning) return;
+            while (true)
             {
-                Thread.Sleep(Interval);
-                // Stopping during the first wait means no tick is ever raised.
-                if (!isRunning) return;
-                while (true)
+                try
                 {
-                    try
-                    {
-                        tickHandler(this, null);
-                    }
-                    catch (ObjectDisposedException)
-                    {
-                        // A disposed target ends the loop quietly and leaves isRunning set.
-                        break;//timer needs not to be stopped
-                    }
-                    catch (Exception x)
-                    {
-                        // Other handler errors are logged and ticking continues.
-                        CometWorker.AddLog(x.Message);
-                    }
-                    if (!isRunning) break;
-                    Thread.Sleep(Interval);
+                    // A timer started before any handler is attached keeps running, and
+                    // ticks reach the handlers added later.
+                    if (tickHandler != null) tickHandler(this, null);
                 }
+                catch (ObjectDisposedException)
+                {
+                    // A disposed target ends the loop quietly and leaves isRunning set.
+                    break;//timer needs not to be stopped
+                }
+                catch (Exception x)
+                {
+                    // Other handler errors are logged and ticking continues.
+                    CometWorker.AddLog(x.Message);
+                }
+                if (!isRunning) break;
+                Thread.Sleep(Interval);
             }
         }
 
