@@ -30,7 +30,7 @@ namespace Sample
         }
 
         public MainForm()
-            : this(ew())
+            : this(CurrentClientId())
         {
         }
 

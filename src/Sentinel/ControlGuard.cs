@@ -131,7 +131,7 @@ namespace Sentinel
 		                    (
 		                        formType, new object [] {details.ClientId}
 		                    );
-		        form.cv = details;
+		        form.connection = details;
 		        return form;
 		    }
 		    catch (Exception ex)

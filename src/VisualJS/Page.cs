@@ -209,7 +209,7 @@ namespace VisualJS {
             string Client_Form;
             // Targets the client of the current form context. An empty id means no context, so the
             // message is only logged.
-            Client_Form = VisualJS.Web.Forms.Form.ew();
+            Client_Form = VisualJS.Web.Forms.Form.CurrentClientId();
             if ((Client_Form != string.Empty)) {
                 // The title is escaped with a replacement before it goes inside the script sent to
                 // the client.

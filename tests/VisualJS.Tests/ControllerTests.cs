@@ -104,8 +104,8 @@ namespace VisualJS.Tests
             Assert.Contains(answer, m => m.StartsWith("var AnyForm=VisualJS.Form(") && m.EndsWith("AnyForm.show(\"target\")"));
             Assert.Contains(client.Id, Comet.Sessions.FormRegistry.FormsByName["AnyForm"].Keys);
             VisualJS.Web.Forms.Form opened = Comet.Sessions.FormRegistry.FormsByName["AnyForm"][client.Id].Single(), active;
-            Comet.Sessions.FormRegistry.MarkActiveForm(client.Id, form.cw);
-            Comet.Sessions.FormRegistry.MarkActiveForm(client.Id, opened.cw);
+            Comet.Sessions.FormRegistry.MarkActiveForm(client.Id, form.formId);
+            Comet.Sessions.FormRegistry.MarkActiveForm(client.Id, opened.formId);
             Comet.Sessions.FormRegistry.FindMarkedForm(client.Id, out active);
             Assert.Same(opened, active);
         }

@@ -39,7 +39,7 @@ namespace VisualJS.Tests
         }
 
         public TestForm()
-            : this(ew())
+            : this(CurrentClientId())
         {
         }
 
@@ -90,7 +90,7 @@ namespace VisualJS.Tests
     public class AnyForm : VisualJS.Web.Forms.Form
     {
         public AnyForm(string clientId) : base(clientId) { }
-        public AnyForm() : this(ew()) { }
+        public AnyForm() : this(CurrentClientId()) { }
     }
 
     public static class App

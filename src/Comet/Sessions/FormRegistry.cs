@@ -38,7 +38,7 @@ namespace Comet.Sessions
         /// </summary>
         internal static Dictionary<int, Dictionary<string, ConnectionDetails>> ConnectionsByBucket;
         /// <summary>
-        /// Per bucket: client id, then form id (form.cw), then form. This is the ownership index
+        /// Per bucket: client id, then form id (form.formId), then form. This is the ownership index
         /// that RemoveClientForms walks to dispose a client's forms.
         /// </summary>
         internal static Dictionary<int, Dictionary<string, Dictionary<long, Form>>> FormsByBucket;
@@ -123,9 +123,9 @@ namespace Comet.Sessions
                     {
                         // A form with no handler is skipped. BeginInvoke does not wait, so a slow
                         // handler does not hold the per-name lock.
-                        if (form.cr != null)
+                        if (form.messageHandlers != null)
                         {
-                            form.cr.BeginInvoke(null, eventName, eventArgs, null, null);
+                            form.messageHandlers.BeginInvoke(null, eventName, eventArgs, null, null);
                         }
                     }
                 }
@@ -149,9 +149,9 @@ namespace Comet.Sessions
                 {
                     foreach (Form form in forms)
                     {
-                        if (form.cr != null)
+                        if (form.messageHandlers != null)
                         {
-                            form.cr.BeginInvoke(sender, eventName, eventArgs, null, null);
+                            form.messageHandlers.BeginInvoke(sender, eventName, eventArgs, null, null);
                         }
                     }
                 }
@@ -181,7 +181,7 @@ namespace Comet.Sessions
             {
                 lock (instantForms)
                 {
-                    instantForms[forms.cw] = forms;
+                    instantForms[forms.formId] = forms;
                 }
             }
 
@@ -240,7 +240,7 @@ namespace Comet.Sessions
             {
                 lock (instantForms)
                 {
-                    instantForms.Remove(forms.cw);
+                    instantForms.Remove(forms.formId);
                     try
                     {
                         System.GC.ReRegisterForFinalize(forms);
@@ -356,13 +356,13 @@ namespace Comet.Sessions
                 {
                     foreach (Form form in instantForms.Values)
                     {
-                        if (form.cw == formId)
+                        if (form.formId == formId)
                         {
-                            form.dc = true;
+                            form.isActive = true;
                         }
                         else
                         {
-                            form.dc = false;
+                            form.isActive = false;
                         }
                     }
                 }
@@ -388,11 +388,11 @@ namespace Comet.Sessions
             {
                 lock (instantForms)
                 {
-                    // Returns the form whose dc flag is set; MarkActiveForm sets it on one form and
+                    // Returns the form whose isActive flag is set; MarkActiveForm sets it on one form and
                     // clears it on the client's others.
                     foreach (Form form in instantForms.Values)
                     {
-                        if (form.dc)
+                        if (form.isActive)
                         {
                             activeForm = form;
                             break;
@@ -440,7 +440,7 @@ namespace Comet.Sessions
                 return;
             }
 
-            form.dq = true;
+            form.isConnectForm = true;
             // The connect handler may add page parameters. They are copied into output last, and a
             // key that is already in output makes Add throw.
             if (VisualJS.Page.ClientConnectedHandler != null)
@@ -451,7 +451,7 @@ namespace Comet.Sessions
             FormRegistry.RegisterForm(connection.ClientId, ref form);
             ModuleDefiner p;
             // Must run after RegisterForm, because the script is built from the form's current
-            // state. BuildModuleScript also empties form.db.ma.
+            // state. BuildModuleScript also empties form.moduleQueue.modules.
             FormRegistry.BuildModuleScript(ref form, out p);
             object javaScriptCode = new VisualJS.Kernel.Controller(ref form);
             // The message box handler script is added after the module code that BuildModuleScript
@@ -759,14 +759,14 @@ namespace Comet.Sessions
 
             VisualJS.Kernel.Handler formOutput;
             form.Handle(out formOutput);
-            VisualJS.Kernel.Handler.my(form, ref formOutput, ref javaScriptPointer, true);
+            VisualJS.Kernel.Handler.WriteModule(form, ref formOutput, ref javaScriptPointer, true);
             string javaScriptApp = ProjectIdentity.ProjectContext.GetProjectKey();
             StringBuilder additionalScript = new StringBuilder();
 
             additionalScript.Append(javaScriptApp);
 
             additionalScript.Append(javaScriptPointer.Code);
-            foreach (ModuleDefiner script in form.db.ma)
+            foreach (ModuleDefiner script in form.moduleQueue.modules)
             {
                 additionalScript.Append(script.Code);
             }
@@ -775,7 +775,7 @@ namespace Comet.Sessions
             javaScriptPointer.Code = additionalScript;
             // The queued child modules are cleared once they have been appended, so a later call
             // does not emit them again.
-            form.db.ma.Clear();
+            form.moduleQueue.modules.Clear();
         }
         #endregion
     }

@@ -79,7 +79,7 @@ namespace VisualJS.Kernel {
         /// <param name="fn">Fullname as string of the <see cref="T:VisualJS.Web.Forms.Form" /> derived class.</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Open(string fn) {
-            System.Threading.Thread.SetData(System.Threading.Thread.GetNamedDataSlot("VJS_FRAMEID"), this.HostForm.ds);
+            System.Threading.Thread.SetData(System.Threading.Thread.GetNamedDataSlot("VJS_FRAMEID"), this.HostForm.clientId);
             if (Page.FormOpenHandler == null) { return; }
             if (fn.StartsWith("::VisualJS$")) {
                 try {
@@ -398,12 +398,12 @@ namespace VisualJS.Kernel {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Delegate(string target, string value) {
-            System.Threading.Thread.SetData(System.Threading.Thread.GetNamedDataSlot("VJS_FRAMEID"), this.HostForm.ds);
+            System.Threading.Thread.SetData(System.Threading.Thread.GetNamedDataSlot("VJS_FRAMEID"), this.HostForm.clientId);
             if (target == "0") {
                 MessageBoxCallback mc;
                 lock (MessageBox.callbacksByHandler) {
-                    MessageBox.callbacksByHandler.TryGetValue(this.HostForm.ds, out mc);
-                    MessageBox.callbacksByHandler.Remove(this.HostForm.ds);
+                    MessageBox.callbacksByHandler.TryGetValue(this.HostForm.clientId, out mc);
+                    MessageBox.callbacksByHandler.Remove(this.HostForm.clientId);
                 }
                 if (mc != null) { mc(((MessageBoxResult)Convert.ToInt16(value))); }
             }
@@ -429,7 +429,7 @@ namespace VisualJS.Kernel {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetControl(string c, out object e) {
-            System.Threading.Thread.SetData(System.Threading.Thread.GetNamedDataSlot("VJS_FRAMEID"), this.HostForm.ds);
+            System.Threading.Thread.SetData(System.Threading.Thread.GetNamedDataSlot("VJS_FRAMEID"), this.HostForm.clientId);
             if (string.IsNullOrEmpty(c)) {
                 e = null;
             } else if (c == "frm" || c == this.HostForm.Name) {

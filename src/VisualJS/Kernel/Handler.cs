@@ -80,7 +80,7 @@ namespace VisualJS.Kernel
         /// Writes the form's description into the module: the module takes the form's name and
         /// the script that declares the form, its children and their context menus.
         /// </summary>
-        internal static void my(Web.Forms.Form form, ref Handler handler, ref ModuleDefiner module, bool newCode)
+        internal static void WriteModule(Web.Forms.Form form, ref Handler handler, ref ModuleDefiner module, bool newCode)
         {
             module.ModuleName = form.Name;
             if (newCode) module.Code = new StringBuilder();

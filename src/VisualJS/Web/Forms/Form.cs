@@ -21,23 +21,23 @@ namespace VisualJS.Web.Forms
         /// <summary>
         /// The form's id.
         /// </summary>
-        internal long cw;
+        internal long formId;
         /// <summary>
         /// The client id.
         /// </summary>
-        internal string ds;
-        internal ConnectionDetails cv;
+        internal string clientId;
+        internal ConnectionDetails connection;
         /// <summary>
         /// Set for the form a client gets when it connects.
         /// </summary>
-        internal bool dq;
-        internal bool dc;
+        internal bool isConnectForm;
+        internal bool isActive;
         internal bool InMessageBoxClientString;
-        internal ModuleQueue db = new ModuleQueue();
+        internal ModuleQueue moduleQueue = new ModuleQueue();
         /// <summary>
         /// The form's OnMessage handlers.
         /// </summary>
-        internal OnMessage cr;
+        internal OnMessage messageHandlers;
         /// <summary>
         /// Set once Show has registered the form with its client.
         /// </summary>
@@ -49,7 +49,7 @@ namespace VisualJS.Web.Forms
         /// </summary>
         internal sealed class ModuleQueue
         {
-            internal List<ModuleDefiner> ma = new List<ModuleDefiner>();
+            internal List<ModuleDefiner> modules = new List<ModuleDefiner>();
         }
 
         /// <summary>
@@ -69,8 +69,8 @@ namespace VisualJS.Web.Forms
 
         public Form(string clientId)
         {
-            ds = clientId;
-            cw = FormRegistry.NextRequestId();
+            this.clientId = clientId;
+            formId = FormRegistry.NextRequestId();
             Name = GetType().Name;
         }
 
@@ -78,14 +78,14 @@ namespace VisualJS.Web.Forms
         /// A form for the client of the current form context.
         /// </summary>
         public Form()
-            : this(ew())
+            : this(CurrentClientId())
         {
         }
 
         /// <summary>
         /// The client id of the current thread's form context, "" when there is none.
         /// </summary>
-        public static string ew()
+        public static string CurrentClientId()
         {
             object id = Thread.GetData(Thread.GetNamedDataSlot("VJS_FRAMEID"));
             return id == null ? "" : id.ToString();
@@ -93,8 +93,8 @@ namespace VisualJS.Web.Forms
 
         public string ClientID
         {
-            get { return ds; }
-            set { ds = value; }
+            get { return clientId; }
+            set { clientId = value; }
         }
 
         public string OriginalName
@@ -109,8 +109,8 @@ namespace VisualJS.Web.Forms
 
         public ConnectionDetails GetConnectionDetails()
         {
-            if (cv == null) FormRegistry.GetConnection(ds, out cv);
-            return cv;
+            if (connection == null) FormRegistry.GetConnection(clientId, out connection);
+            return connection;
         }
 
         /// <summary>
@@ -123,13 +123,13 @@ namespace VisualJS.Web.Forms
         /// </summary>
         internal bool OnClient
         {
-            get { return dq || shown; }
+            get { return isConnectForm || shown; }
         }
 
         public void SendToClient(string message)
         {
             if (FormRegistry.ProcessControlUpdate(this)) return;
-            CometWorker.SendToClient(ds, message);
+            CometWorker.SendToClient(clientId, message);
         }
 
         public void SendToClient(ref StringBuilder message)
@@ -161,7 +161,7 @@ namespace VisualJS.Web.Forms
         public void Show(string target, bool renderOnly)
         {
             Form form = this;
-            if (!renderOnly) FormRegistry.RegisterForm(ds, ref form);
+            if (!renderOnly) FormRegistry.RegisterForm(clientId, ref form);
             ModuleDefiner module;
             FormRegistry.BuildModuleScript(ref form, out module);
             if (renderOnly) return;
@@ -174,8 +174,8 @@ namespace VisualJS.Web.Forms
         /// </summary>
         public event OnMessage OnMessage
         {
-            add { cr += value; }
-            remove { cr -= value; }
+            add { messageHandlers += value; }
+            remove { messageHandlers -= value; }
         }
 
         /// <summary>
@@ -272,7 +272,7 @@ namespace VisualJS.Web.Forms
             if (disposing && OnClient)
             {
                 Form form = this;
-                FormRegistry.UnregisterForm(ds, ref form);
+                FormRegistry.UnregisterForm(clientId, ref form);
             }
             base.Dispose(disposing);
         }
