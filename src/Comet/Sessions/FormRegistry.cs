@@ -159,7 +159,7 @@ namespace Comet.Sessions
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void RegisterForm(string sid, ref Form forms)
+        internal static void RegisterForm(string sid, ref Form form)
         {
             int sidNumber = FormRegistry.GetBucketIndex(sid);
             if (sidNumber == -1)
@@ -167,31 +167,31 @@ namespace Comet.Sessions
                 return;
             }
 
-            Dictionary<long, Form> instantForms = null;
+            Dictionary<long, Form> clientForms = null;
             lock (FormRegistry.FormsByBucket[sidNumber])
             {
                 if (!FormRegistry.FormsByBucket[sidNumber].ContainsKey(sid))
                 {
                     FormRegistry.FormsByBucket[sidNumber].Add(sid, new Dictionary<long, Form>());
                 }
-                FormRegistry.FormsByBucket[sidNumber].TryGetValue(sid, out instantForms);
+                FormRegistry.FormsByBucket[sidNumber].TryGetValue(sid, out clientForms);
             }
 
-            if (instantForms != null)
+            if (clientForms != null)
             {
-                lock (instantForms)
+                lock (clientForms)
                 {
-                    instantForms[forms.formId] = forms;
+                    clientForms[form.formId] = form;
                 }
             }
 
             Dictionary<string, HashSet<Form>> formsOfName;
             lock (FormRegistry.FormsByName)
             {
-                if (!FormRegistry.FormsByName.TryGetValue(forms.Name, out formsOfName))
+                if (!FormRegistry.FormsByName.TryGetValue(form.Name, out formsOfName))
                 {
                     formsOfName = new Dictionary<string, HashSet<Form>>();
-                    FormRegistry.FormsByName.Add(forms.Name, formsOfName);
+                    FormRegistry.FormsByName.Add(form.Name, formsOfName);
                 }
             }
 
@@ -203,27 +203,27 @@ namespace Comet.Sessions
                 {
                     formsOfName.Add(sid, new HashSet<Form>());
                 }
-                formsOfName[sid].Add(forms);
+                formsOfName[sid].Add(form);
             }
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void UnregisterForm(string sid, ref Form forms)
+        internal static void UnregisterForm(string sid, ref Form form)
         {
             int sidNumber = FormRegistry.GetBucketIndex(sid);
             if (sidNumber == -1)
             {
                 return;
             }
-            Dictionary<long, Form> instantForms = null;
+            Dictionary<long, Form> clientForms = null;
             lock (FormRegistry.FormsByBucket[sidNumber])
             {
-                FormRegistry.FormsByBucket[sidNumber].TryGetValue(sid, out instantForms);
+                FormRegistry.FormsByBucket[sidNumber].TryGetValue(sid, out clientForms);
             }
             Dictionary<string, HashSet<Form>> formsOfName;
             lock (FormRegistry.FormsByName)
             {
-                FormRegistry.FormsByName.TryGetValue(forms.Name, out formsOfName);
+                FormRegistry.FormsByName.TryGetValue(form.Name, out formsOfName);
             }
             if (formsOfName != null)
             {
@@ -231,19 +231,19 @@ namespace Comet.Sessions
                 {
                     if (formsOfName.ContainsKey(sid))
                     {
-                        formsOfName[sid].Remove(forms);
+                        formsOfName[sid].Remove(form);
                     }
                 }
             }
 
-            if (instantForms != null)
+            if (clientForms != null)
             {
-                lock (instantForms)
+                lock (clientForms)
                 {
-                    instantForms.Remove(forms.formId);
+                    clientForms.Remove(form.formId);
                     try
                     {
-                        System.GC.ReRegisterForFinalize(forms);
+                        System.GC.ReRegisterForFinalize(form);
                     }
                     catch
                     {
@@ -265,17 +265,17 @@ namespace Comet.Sessions
                 FormRegistry.ConnectionsByBucket[sidNumber].Remove(sid);
             }
 
-            Dictionary<long, Form> instantForms = null;
+            Dictionary<long, Form> clientForms = null;
             lock (FormRegistry.FormsByBucket[sidNumber])
             {
-                FormRegistry.FormsByBucket[sidNumber].TryGetValue(sid, out instantForms);
-                if (instantForms != null)
+                FormRegistry.FormsByBucket[sidNumber].TryGetValue(sid, out clientForms);
+                if (clientForms != null)
                 {
                     FormRegistry.FormsByBucket[sidNumber].Remove(sid);
                 }
             }
 
-            if (instantForms != null)
+            if (clientForms != null)
             {
                 Dictionary<string, HashSet<Form>>[] formsOfNames;
                 lock (FormRegistry.FormsByName)
@@ -297,9 +297,9 @@ namespace Comet.Sessions
                         formsOfName.Remove(sid);
                     }
                 }
-                lock (instantForms)
+                lock (clientForms)
                 {
-                    foreach (Form f in instantForms.Values)
+                    foreach (Form f in clientForms.Values)
                     {
                         // Exceptions from Dispose and from ReRegisterForFinalize are swallowed, so
                         // one failing form does not stop the rest of the client's forms from being
@@ -320,7 +320,7 @@ namespace Comet.Sessions
                         }
                     }
                 }
-                instantForms.Clear();
+                clientForms.Clear();
             }
 
             try
@@ -344,17 +344,17 @@ namespace Comet.Sessions
             {
                 return;
             }
-            Dictionary<long, Form> instantForms = null;
+            Dictionary<long, Form> clientForms = null;
             lock (FormRegistry.FormsByBucket[sidNumber])
             {
-                FormRegistry.FormsByBucket[sidNumber].TryGetValue(sid, out instantForms);
+                FormRegistry.FormsByBucket[sidNumber].TryGetValue(sid, out clientForms);
             }
 
-            if (instantForms != null)
+            if (clientForms != null)
             {
-                lock (instantForms)
+                lock (clientForms)
                 {
-                    foreach (Form form in instantForms.Values)
+                    foreach (Form form in clientForms.Values)
                     {
                         if (form.formId == formId)
                         {
@@ -378,19 +378,19 @@ namespace Comet.Sessions
             {
                 return;
             }
-            Dictionary<long, Form> instantForms = null;
+            Dictionary<long, Form> clientForms = null;
             lock (FormRegistry.FormsByBucket[sidNumber])
             {
-                FormRegistry.FormsByBucket[sidNumber].TryGetValue(sid, out instantForms);
+                FormRegistry.FormsByBucket[sidNumber].TryGetValue(sid, out clientForms);
             }
 
-            if (instantForms != null)
+            if (clientForms != null)
             {
-                lock (instantForms)
+                lock (clientForms)
                 {
                     // Returns the form whose isActive flag is set; MarkActiveForm sets it on one form and
                     // clears it on the client's others.
-                    foreach (Form form in instantForms.Values)
+                    foreach (Form form in clientForms.Values)
                     {
                         if (form.isActive)
                         {
@@ -449,16 +449,16 @@ namespace Comet.Sessions
             }
 
             FormRegistry.RegisterForm(connection.ClientId, ref form);
-            ModuleDefiner p;
+            ModuleDefiner module;
             // Must run after RegisterForm, because the script is built from the form's current
             // state. BuildModuleScript also empties form.moduleQueue.modules.
-            FormRegistry.BuildModuleScript(ref form, out p);
-            object javaScriptCode = new VisualJS.Kernel.Controller(ref form);
+            FormRegistry.BuildModuleScript(ref form, out module);
+            object controller = new VisualJS.Kernel.Controller(ref form);
             // The message box handler script is added after the module code that BuildModuleScript
             // assembled.
-            p.Code.Append(VisualJS.Web.Forms.MessageBox.BuildHandlerScript(form, form.Name));
-            output.Add(z.ResourceStrings.awr(46848), javaScriptCode);
-            output.Add(z.ResourceStrings.awr(46900), p);
+            module.Code.Append(VisualJS.Web.Forms.MessageBox.BuildHandlerScript(form, form.Name));
+            output.Add(z.ResourceStrings.awr(46848), controller);
+            output.Add(z.ResourceStrings.awr(46900), module);
             if (pageParameters.Count > 0)
             {
                 foreach (var parameter in pageParameters)
@@ -753,26 +753,26 @@ namespace Comet.Sessions
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void BuildModuleScript(ref Form form, out ModuleDefiner javaScriptPointer)
+        internal static void BuildModuleScript(ref Form form, out ModuleDefiner module)
         {
-            javaScriptPointer = new ModuleDefiner(typeof(Form));
+            module = new ModuleDefiner(typeof(Form));
 
             VisualJS.Kernel.Handler formOutput;
             form.Handle(out formOutput);
-            VisualJS.Kernel.Handler.WriteModule(form, ref formOutput, ref javaScriptPointer, true);
-            string javaScriptApp = ProjectIdentity.ProjectContext.GetProjectKey();
+            VisualJS.Kernel.Handler.WriteModule(form, ref formOutput, ref module, true);
+            string projectKey = ProjectIdentity.ProjectContext.GetProjectKey();
             StringBuilder additionalScript = new StringBuilder();
 
-            additionalScript.Append(javaScriptApp);
+            additionalScript.Append(projectKey);
 
-            additionalScript.Append(javaScriptPointer.Code);
+            additionalScript.Append(module.Code);
             foreach (ModuleDefiner script in form.moduleQueue.modules)
             {
                 additionalScript.Append(script.Code);
             }
 
-            additionalScript.Append(z.ResourceStrings.awr(51934) + javaScriptPointer.ModuleName + z.ResourceStrings.awr(51950) + javaScriptPointer.ModuleName + z.ResourceStrings.awr(52034));
-            javaScriptPointer.Code = additionalScript;
+            additionalScript.Append(z.ResourceStrings.awr(51934) + module.ModuleName + z.ResourceStrings.awr(51950) + module.ModuleName + z.ResourceStrings.awr(52034));
+            module.Code = additionalScript;
             // The queued child modules are cleared once they have been appended, so a later call
             // does not emit them again.
             form.moduleQueue.modules.Clear();
