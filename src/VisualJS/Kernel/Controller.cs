@@ -84,16 +84,14 @@ namespace VisualJS.Kernel {
             if (fn.StartsWith("::VisualJS$")) {
                 try {
                     fn = fn.Replace("::VisualJS$", "");
-                    string st;
-                    Encryption.StringCipher.Decrypt(ref fn, out st, Encoding.UTF8);
-                    string[] ret = st.Split('|');
-                    if (ret.Length < 2) { return; }
-                    string t = ret[0];
-                    string r = ret[1];
-                    Type tp = Type.GetType(t);
-                    if (tp != null) {
-                        Form _f = (Form)Activator.CreateInstance(tp);
-                        _f.Show(r);
+                    string decrypted;
+                    Encryption.StringCipher.Decrypt(ref fn, out decrypted, Encoding.UTF8);
+                    string[] parts = decrypted.Split('|');
+                    if (parts.Length < 2) { return; }
+                    Type formType = Type.GetType(parts[0]);
+                    if (formType != null) {
+                        Form form = (Form)Activator.CreateInstance(formType);
+                        form.Show(parts[1]);
                     }
                 } catch {
                 }
@@ -225,9 +223,8 @@ namespace VisualJS.Kernel {
             if (prop != null) { prop.SetValue(ret, true, null); }
 
             try {
-                int i = param.Length;
-                object[] args = new object[i];
-                i = 0;
+                object[] args = new object[param.Length];
+                int i = 0;
                 if (p1 != null) { Controller.ConvertAndStoreArg(ref args, ref i, ref p1, param[i].ParameterType); }
                 if (p2 != null) { Controller.ConvertAndStoreArg(ref args, ref i, ref p2, param[i].ParameterType); }
                 if (p3 != null) { Controller.ConvertAndStoreArg(ref args, ref i, ref p3, param[i].ParameterType); }
@@ -289,10 +286,10 @@ namespace VisualJS.Kernel {
             if (ret == null) { return; }
             Type c = ret.GetType();
             PropertyInfo prop = c.GetProperty(propertyName);
-            PropertyInfo prop2 = c.GetProperty("CallingGarbage", BindingFlags.Instance | BindingFlags.NonPublic);
-            prop2.SetValue(ret, true, null);
+            PropertyInfo callingGarbage = c.GetProperty("CallingGarbage", BindingFlags.Instance | BindingFlags.NonPublic);
+            callingGarbage.SetValue(ret, true, null);
             prop.SetValue(ret, pv, null);
-            prop2.SetValue(ret, false, null);
+            callingGarbage.SetValue(ret, false, null);
         }
 
         /// <summary>
@@ -305,10 +302,10 @@ namespace VisualJS.Kernel {
             if (ret == null) { return; }
             Type c = ret.GetType();
             PropertyInfo prop = c.GetProperty(propertyName);
-            PropertyInfo prop2 = c.GetProperty("CallingGarbage", BindingFlags.Instance | BindingFlags.NonPublic);
-            prop2.SetValue(ret, true, null);
+            PropertyInfo callingGarbage = c.GetProperty("CallingGarbage", BindingFlags.Instance | BindingFlags.NonPublic);
+            callingGarbage.SetValue(ret, true, null);
             prop.SetValue(ret, Convert.ToDateTime(pv), null);
-            prop2.SetValue(ret, false, null);
+            callingGarbage.SetValue(ret, false, null);
         }
 
         /// <summary>
@@ -321,10 +318,10 @@ namespace VisualJS.Kernel {
             if (ret == null) { return; }
             Type c = ret.GetType();
             PropertyInfo prop = c.GetProperty(propertyName);
-            PropertyInfo prop2 = c.GetProperty("CallingGarbage", BindingFlags.Instance | BindingFlags.NonPublic);
-            prop2.SetValue(ret, true, null);
+            PropertyInfo callingGarbage = c.GetProperty("CallingGarbage", BindingFlags.Instance | BindingFlags.NonPublic);
+            callingGarbage.SetValue(ret, true, null);
             prop.SetValue(ret, pv, null);
-            prop2.SetValue(ret, false, null);
+            callingGarbage.SetValue(ret, false, null);
         }
 
         /// <summary>
@@ -340,14 +337,14 @@ namespace VisualJS.Kernel {
                 PropertyInfo prop = c.GetProperty(propertyName);
                 Type mrt = prop.PropertyType;
                 bool isint = (mrt == typeof(int));
-                PropertyInfo prop2 = c.GetProperty("CallingGarbage", BindingFlags.Instance | BindingFlags.NonPublic);
-                prop2.SetValue(ret, true, null);
+                PropertyInfo callingGarbage = c.GetProperty("CallingGarbage", BindingFlags.Instance | BindingFlags.NonPublic);
+                callingGarbage.SetValue(ret, true, null);
                 if (isint) {
                     prop.SetValue(ret, (int)pv, null);
                 } else {
                     prop.SetValue(ret, Convert.ChangeType(pv, Nullable.GetUnderlyingType(mrt) ?? mrt), null);
                 }
-                prop2.SetValue(ret, false, null);
+                callingGarbage.SetValue(ret, false, null);
             } catch (Exception) {
                 CometWorker.AddLog("Can not set " + propertyName + " of " + target + " to " + pv);
             }
@@ -363,14 +360,14 @@ namespace VisualJS.Kernel {
             if (ret == null) { return; }
             Type c = ret.GetType();
             PropertyInfo prop = c.GetProperty(propertyName);
-            PropertyInfo prop2 = c.GetProperty("CallingGarbage", BindingFlags.Instance | BindingFlags.NonPublic);
-            prop2.SetValue(ret, true, null);
+            PropertyInfo callingGarbage = c.GetProperty("CallingGarbage", BindingFlags.Instance | BindingFlags.NonPublic);
+            callingGarbage.SetValue(ret, true, null);
             try {
                 prop.SetValue(ret, new Size(w, h), null);
             } catch (Exception ex) {
                 CometWorker.AddLog(ex.Message);
             }
-            prop2.SetValue(ret, false, null);
+            callingGarbage.SetValue(ret, false, null);
         }
 
         /// <summary>
@@ -383,14 +380,14 @@ namespace VisualJS.Kernel {
             if (ret == null) { return; }
             Type c = ret.GetType();
             PropertyInfo prop = c.GetProperty(propertyName);
-            PropertyInfo prop2 = c.GetProperty("CallingGarbage", BindingFlags.Instance | BindingFlags.NonPublic);
-            prop2.SetValue(ret, true, null);
+            PropertyInfo callingGarbage = c.GetProperty("CallingGarbage", BindingFlags.Instance | BindingFlags.NonPublic);
+            callingGarbage.SetValue(ret, true, null);
             try {
                 prop.SetValue(ret, new Point(x, y), null);
             } catch (Exception ex) {
                 CometWorker.AddLog(ex.Message);
             }
-            prop2.SetValue(ret, false, null);
+            callingGarbage.SetValue(ret, false, null);
         }
 
         /// <summary>
@@ -400,12 +397,12 @@ namespace VisualJS.Kernel {
         public void Delegate(string target, string value) {
             System.Threading.Thread.SetData(System.Threading.Thread.GetNamedDataSlot("VJS_FRAMEID"), this.HostForm.clientId);
             if (target == "0") {
-                MessageBoxCallback mc;
+                MessageBoxCallback callback;
                 lock (MessageBox.callbacksByHandler) {
-                    MessageBox.callbacksByHandler.TryGetValue(this.HostForm.clientId, out mc);
+                    MessageBox.callbacksByHandler.TryGetValue(this.HostForm.clientId, out callback);
                     MessageBox.callbacksByHandler.Remove(this.HostForm.clientId);
                 }
-                if (mc != null) { mc(((MessageBoxResult)Convert.ToInt16(value))); }
+                if (callback != null) { callback((MessageBoxResult)Convert.ToInt16(value)); }
             }
         }
 
@@ -428,26 +425,26 @@ namespace VisualJS.Kernel {
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void GetControl(string c, out object e) {
+        private void GetControl(string target, out object control) {
             System.Threading.Thread.SetData(System.Threading.Thread.GetNamedDataSlot("VJS_FRAMEID"), this.HostForm.clientId);
-            if (string.IsNullOrEmpty(c)) {
-                e = null;
-            } else if (c == "frm" || c == this.HostForm.Name) {
-                e = this.HostForm;
+            if (string.IsNullOrEmpty(target)) {
+                control = null;
+            } else if (target == "frm" || target == this.HostForm.Name) {
+                control = this.HostForm;
             } else {
-                if (c.StartsWith(this.HostForm.Name + "$")) {
-                    c = c.Replace(this.HostForm.Name + "$", string.Empty);
+                if (target.StartsWith(this.HostForm.Name + "$")) {
+                    target = target.Replace(this.HostForm.Name + "$", string.Empty);
                 }
-                if (c.Contains("é")) {
-                    string[] s = c.Split('é');
-                    object ret = this.HostForm.Controls[s[0]];
-                    for (int i = 1; i < s.Length; i++) {
-                        if (s[i] != string.Empty)
-                            ret = ((System.Windows.Forms.Control)ret).Controls[s[i]];
+                if (target.Contains("é")) {
+                    string[] names = target.Split('é');
+                    object ret = this.HostForm.Controls[names[0]];
+                    for (int i = 1; i < names.Length; i++) {
+                        if (names[i] != string.Empty)
+                            ret = ((System.Windows.Forms.Control)ret).Controls[names[i]];
                     }
-                    e = ret;
+                    control = ret;
                 } else {
-                    e = this.HostForm.Controls[c];
+                    control = this.HostForm.Controls[target];
                 }
             }
         }
