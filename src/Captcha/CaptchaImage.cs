@@ -81,8 +81,7 @@ namespace Captcha {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void Generate() {
-            DateTime n = DateTime.Now;
-            Random random = new Random(n.Millisecond);
+            Random random = new Random(DateTime.Now.Millisecond);
             captchaText = "";
             using (RandomNumberGenerator rng = RandomNumberGenerator.Create()) {
                 byte[] buffer = new byte[4];
@@ -94,49 +93,47 @@ namespace Captcha {
             string fontname = fontNames[random.Next(0, 4)];
 
             Bitmap image = new Bitmap(ImageSize.Width, ImageSize.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-            Graphics c = Graphics.FromImage(image);
-            c.SmoothingMode = SmoothingMode.HighQuality;
+            Graphics graphics = Graphics.FromImage(image);
+            graphics.SmoothingMode = SmoothingMode.HighQuality;
             Rectangle rect = new Rectangle(Point.Empty, ImageSize);
-            HatchBrush c2 = new HatchBrush(GetRandomEnumValue<HatchStyle>(), GetInverseColor(backgroundColors[random.Next(0, 7)]), Color.White);
-            c.FillRectangle(c2, rect);
-            float n2 = 140f;
+            HatchBrush brush = new HatchBrush(GetRandomEnumValue<HatchStyle>(), GetInverseColor(backgroundColors[random.Next(0, 7)]), Color.White);
+            graphics.FillRectangle(brush, rect);
+            float fontSize = 140f;
             Font font = null;
             SizeF sizeF;
             do {
-                n2 -= 1f;
+                fontSize -= 1f;
                 if (font != null) font.Dispose();
-                font = new Font(fontname, n2);
-                sizeF = c.MeasureString(captchaText, font);
+                font = new Font(fontname, fontSize);
+                sizeF = graphics.MeasureString(captchaText, font);
             } while (sizeF.Width > rect.Width);
-            StringFormat c3 = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+            StringFormat format = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
             GraphicsPath graphicsPath = new GraphicsPath();
-            graphicsPath.AddString(captchaText, font.FontFamily, (int)font.Style, font.Size * 1.3f, rect, c3);
+            graphicsPath.AddString(captchaText, font.FontFamily, (int)font.Style, font.Size * 1.3f, rect, format);
             PointF[] dstPoints = new[] { new PointF(random.Next(rect.Width) / 8f, random.Next(rect.Height) / 8f), new PointF(rect.Width - random.Next(rect.Width) / 8f, random.Next(rect.Height) / 8f), new PointF(random.Next(rect.Width) / 8f, rect.Height - random.Next(rect.Height) / 8f), new PointF(rect.Width - random.Next(rect.Width) / 8f, rect.Height - random.Next(rect.Height) / 8f) };
             Matrix matrix = new Matrix();
             matrix.Translate(0f, 0f);
             graphicsPath.Warp(dstPoints, rect, matrix, WarpMode.Perspective, 30f);
-            c2.Dispose();
-            c2 = new HatchBrush(GetRandomEnumValue<HatchStyle>(), textColors[random.Next(0, 3)], Color.Black);
-            c.FillPath(c2, graphicsPath);
-            Color c4 = backgroundColors[random.Next(0, 7)];
-            c2.Dispose();
-            c2 = new HatchBrush(GetRandomEnumValue<HatchStyle>(), c4, GetInverseColor(c4));
-            int num = Math.Max(rect.Width, rect.Height);
-            int num2 = (int)((rect.Width * rect.Height) / 70f);
-            for (int i = 0; i < num2; i++) {
+            brush.Dispose();
+            brush = new HatchBrush(GetRandomEnumValue<HatchStyle>(), textColors[random.Next(0, 3)], Color.Black);
+            graphics.FillPath(brush, graphicsPath);
+            Color noiseColor = backgroundColors[random.Next(0, 7)];
+            brush.Dispose();
+            brush = new HatchBrush(GetRandomEnumValue<HatchStyle>(), noiseColor, GetInverseColor(noiseColor));
+            int largerSide = Math.Max(rect.Width, rect.Height);
+            int dotCount = (int)((rect.Width * rect.Height) / 70f);
+            for (int i = 0; i < dotCount; i++) {
                 int x = random.Next(rect.Width);
                 int y = random.Next(rect.Height);
-                int num3 = random.Next(num / 60) + 1;
-                int width = num3;
-                int height = num3;
-                c.FillEllipse(c2, x, y, width, height);
+                int dotSize = random.Next(largerSide / 60) + 1;
+                graphics.FillEllipse(brush, x, y, dotSize, dotSize);
             }
             font.Dispose();
-            c2.Dispose();
-            c3.Dispose();
+            brush.Dispose();
+            format.Dispose();
             graphicsPath.Dispose();
             matrix.Dispose();
-            c.Dispose();
+            graphics.Dispose();
             if (currentImage != null) {
                 try {
                     currentImage.Dispose();
@@ -151,23 +148,23 @@ namespace Captcha {
         [MethodImpl(MethodImplOptions.NoInlining)]
         static CaptchaImage() {
             characterSet = new ArrayList();
-            for (char c = 'a'; c <= 'z'; c += '\u0001') {
+            for (char c = 'a'; c <= 'z'; c++) {
                 characterSet.Add(c);
             }
-            for (char c = '0'; c <= '9'; c += '\u0001') {
+            for (char c = '0'; c <= '9'; c++) {
                 characterSet.Add(c);
             }
-            for (char c = 'A'; c <= 'Z'; c += '\u0001') {
+            for (char c = 'A'; c <= 'Z'; c++) {
                 characterSet.Add(c);
             }
-            for (char c = '0'; c <= '9'; c += '\u0001') {
+            for (char c = '0'; c <= '9'; c++) {
                 characterSet.Add(c);
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private T GetRandomEnumValue<T>() {
-            T[] cs = (T[])Enum.GetValues((typeof(T)));
+            T[] cs = (T[])Enum.GetValues(typeof(T));
             return cs[this.RandomSource.Next(0, cs.Length)];
         }
 
