@@ -155,14 +155,14 @@ namespace System
 		}
 		
 		/// <summary>
-		/// Milliseconds since a fixed base date, since Ticks/10000 turns 100 ns ticks into ms.
+		/// Milliseconds since a fixed base date, since Ticks/TicksPerMillisecond turns 100 ns ticks into ms.
 		/// Integer division drops any fraction of a millisecond.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining )]public static double ToChartData(this DateTime date)
 		{
 			TimeSpan ts=new TimeSpan(DateTime.Parse(z.ResourceStrings.awr(16950)).Ticks);
 			DateTime newDate=date.Subtract(ts);
-			return (newDate.Ticks/10000);
+			return (newDate.Ticks/TimeSpan.TicksPerMillisecond);
 		}
 		
 		/// <summary>
@@ -171,7 +171,7 @@ namespace System
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining )]public static DateTime ToDateTime(this double data)
 		{
-			TimeSpan ts=new TimeSpan((((long)(10000))*((long)(data))));
+			TimeSpan ts=new TimeSpan(TimeSpan.TicksPerMillisecond*(long)data);
 			DateTime newDate=Convert.ToDateTime(z.ResourceStrings.awr(16970)).Add(ts);
 			return newDate;
 		}
@@ -188,13 +188,13 @@ namespace System
 			{
 				// Each channel becomes two digits, high nibble then low nibble, for example R=200
 				// gives 12 and 8.
-				char charByte=z.ResourceStrings.awr(16990)[((int)(((color.R-color.R%16)/16)))];
+				char charByte=z.ResourceStrings.awr(16990)[(color.R-color.R%16)/16];
 				string A=new string(charByte,1);
 				A=A+z.ResourceStrings.awr(17026)[color.R%16];
-				charByte=z.ResourceStrings.awr(17062)[((int)(((color.G-color.G%16)/16)))];
+				charByte=z.ResourceStrings.awr(17062)[(color.G-color.G%16)/16];
 				string B=new string(charByte,1);
 				B=B+z.ResourceStrings.awr(17098)[color.G%16];
-				charByte=z.ResourceStrings.awr(17134)[((int)(((color.B-color.B%16)/16)))];
+				charByte=z.ResourceStrings.awr(17134)[(color.B-color.B%16)/16];
 				string C=new string(charByte,1);
 				C=C+z.ResourceStrings.awr(17170)[color.B%16];
 				return (z.ResourceStrings.awr(17206)+A+B+C);
@@ -211,10 +211,9 @@ namespace System
 			// #FFF must become #FFFFFF
 			if (nClr.Length==3)
 			{
-				char ch=((char)(nClr[0]));
-				string fill=(ch.ToString()+((char)(nClr[0])).ToString());
-				fill=fill+((char)(nClr[1])).ToString()+((char)(nClr[1])).ToString();
-				fill=fill+((char)(nClr[2])).ToString()+((char)(nClr[2])).ToString();
+				string fill=nClr[0].ToString()+nClr[0].ToString();
+				fill=fill+nClr[1].ToString()+nClr[1].ToString();
+				fill=fill+nClr[2].ToString()+nClr[2].ToString();
 				nClr=fill;
 			}
 			// check length
@@ -225,7 +224,7 @@ namespace System
 			int[] clrs=new int[6];
 			for (int x=0;x<6;x=x+1)
 			{
-				clrs[x]=((int)(z.ResourceStrings.awr(17244).IndexOf(((char)(nClr[x])))));
+				clrs[x]=z.ResourceStrings.awr(17244).IndexOf(nClr[x]);
 				// invalid character
 				if (clrs[x]==-1)
 				{
