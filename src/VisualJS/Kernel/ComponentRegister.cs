@@ -67,32 +67,32 @@ namespace VisualJS.Kernel
             }
 
             string[] names = assemblyInfo.GetManifestResourceNames();
-            foreach (string _str in names)
+            foreach (string resourceName in names)
             {
                 // Case-sensitive prefix match on the full manifest name, while the extension
                 // checks below use the lowercased name.
-                if (_str.StartsWith(folder))
+                if (resourceName.StartsWith(folder))
                 {
-                    string name = _str.ToLower();
+                    string name = resourceName.ToLower();
                     string[] split = name.Split('.');
                     // The last dot-separated part, i.e. the extension, e.g. "app.scripts.main.js"
                     // gives "js"; it is passed on as the file name.
-                    string _file = split[split.Length - 1];
-                    ReadEmbeddedResource(assemblyInfo, out byte[] file, _str);
+                    string extension = split[split.Length - 1];
+                    ReadEmbeddedResource(assemblyInfo, out byte[] file, resourceName);
 
                     // All three image kinds are stored as IMG_JPG; other extensions are read but
                     // never registered.
                     if (name.EndsWith(".jpg") || name.EndsWith(".png") || name.EndsWith(".gif"))
-                        RegisterResource(_str, _file, ClientSideDocuments.Image, ref file, null);
+                        RegisterResource(resourceName, extension, ClientSideDocuments.Image, ref file, null);
 
                     else if (name.EndsWith(".css"))
-                        RegisterResource(_str, _file, ClientSideDocuments.CSS, ref file, encoding);
+                        RegisterResource(resourceName, extension, ClientSideDocuments.CSS, ref file, encoding);
 
                     else if (name.EndsWith(".js"))
-                        RegisterResource(_str, _file, ClientSideDocuments.Script, ref file, encoding);
+                        RegisterResource(resourceName, extension, ClientSideDocuments.Script, ref file, encoding);
 
                     else if (name.EndsWith(".html") || name.EndsWith(".htm"))
-                        RegisterResource(_str, _file, ClientSideDocuments.HTML, ref file, encoding);
+                        RegisterResource(resourceName, extension, ClientSideDocuments.HTML, ref file, encoding);
                 }
             }
         }
@@ -162,15 +162,15 @@ namespace VisualJS.Kernel
 
             byte[] data;
 
-            StringBuilder dr = new StringBuilder();
+            StringBuilder merged = new StringBuilder();
 
             for (int i = 0; i < resources.Length; i++)
             {
                 // A missing source fails as GetText does, before anything is deleted.
-                dr.Append(GetText(resources[i], encoding));
+                merged.Append(GetText(resources[i], encoding));
             }
             // Sources are joined in array order with no separator between them.
-            data = encoding.GetBytes(dr.ToString());
+            data = encoding.GetBytes(merged.ToString());
             ResourceManager.AddResource(ref data, newName, ResourceType.TEXT, mime, "Merged Resource Content");
             // The sources are deleted only once the merged resource holds their content.
             for (int i = 0; i < resources.Length; i++)
@@ -188,9 +188,9 @@ namespace VisualJS.Kernel
         public static void Register(Assembly assemblyInfo, string name, ClientSideDocuments docType)
         {
             ReadEmbeddedResource(assemblyInfo, out byte[] file, name);
-             string[] split = name.Split('.');
-           string  _file = split[split.Length - 1];
-            RegisterResource(name, _file, docType, ref file, CometSettings.SerializationEncoding);
+            string[] split = name.Split('.');
+            string extension = split[split.Length - 1];
+            RegisterResource(name, extension, docType, ref file, CometSettings.SerializationEncoding);
         }
 
         /// <summary>
@@ -204,11 +204,11 @@ namespace VisualJS.Kernel
         {
             ReadEmbeddedResource(assemblyInfo, out byte[] file, name);
             string[] split = name.Split('.');
-            string _file = split[split.Length - 1];
-            RegisterResource(name, _file, docType, ref file, encoding);
+            string extension = split[split.Length - 1];
+            RegisterResource(name, extension, docType, ref file, encoding);
         }
 
-        internal static void RegisterResource(string onlyName, string fileName, ClientSideDocuments docType, ref byte[] file, Encoding encoding)
+        internal static void RegisterResource(string name, string extension, ClientSideDocuments docType, ref byte[] file, Encoding encoding)
         {
             ResourceType type;
             // Image bytes are stored as they are; only text kinds are decoded and rewritten, so
@@ -218,17 +218,17 @@ namespace VisualJS.Kernel
             else
             {
                 type = ResourceType.TEXT;
-                string _htmlcontent = encoding.GetString(file);
-                _htmlcontent = _htmlcontent.Replace("~/", CometSettings.ResourceTarget);
+                string content = encoding.GetString(file);
+                content = content.Replace("~/", CometSettings.ResourceTarget);
                 if (docType == ClientSideDocuments.Script)
-                    _htmlcontent += ";";
-                file = encoding.GetBytes(_htmlcontent);
+                    content += ";";
+                file = encoding.GetBytes(content);
             }
             // Registering a name again replaces its content instead of failing.
-            if (ResourceManager.IsResourceExist(onlyName))
-                ResourceManager.UpdateResource(ref file, onlyName, type, fileName);
+            if (ResourceManager.IsResourceExist(name))
+                ResourceManager.UpdateResource(ref file, name, type, extension);
             else
-                ResourceManager.AddResource(ref file, onlyName, type, fileName, "Component Resource");
+                ResourceManager.AddResource(ref file, name, type, extension, "Component Resource");
         }
 
         /// <summary>
@@ -239,31 +239,31 @@ namespace VisualJS.Kernel
         /// <param name="name">Embedded Resource Name</param>
         public static void ReadEmbeddedResource(Assembly appAsm, out byte[] bytes, string name)
         {
-            System.IO.Stream stream2 = appAsm.GetManifestResourceStream(name);
-            if (stream2 != null)
+            System.IO.Stream stream = appAsm.GetManifestResourceStream(name);
+            if (stream != null)
             {
-                bytes = new byte[stream2.Length];
+                bytes = new byte[stream.Length];
                 // A single Read call on the stream; the whole length is asked for but only what
                 // one call returns is filled.
-                stream2.Read(bytes, 0, (int)stream2.Length);
-                stream2.Close();
+                stream.Read(bytes, 0, (int)stream.Length);
+                stream.Close();
             }
             else
                 bytes = null;
         }
 
-        internal static void ReadEmbeddedText(Assembly appAsm, out string bytes, string name, Encoding encoding)
+        internal static void ReadEmbeddedText(Assembly appAsm, out string text, string name, Encoding encoding)
         {
-            System.IO.Stream stream2 = appAsm.GetManifestResourceStream(name);
-            if (stream2 != null)
+            System.IO.Stream stream = appAsm.GetManifestResourceStream(name);
+            if (stream != null)
             {
-                byte[] out_bytes = new byte[stream2.Length];
-                stream2.Read(out_bytes, 0, (int)stream2.Length);
-                stream2.Close();
-                bytes = encoding.GetString(out_bytes);
+                byte[] data = new byte[stream.Length];
+                stream.Read(data, 0, (int)stream.Length);
+                stream.Close();
+                text = encoding.GetString(data);
             }
             else
-                bytes = null;
+                text = null;
         }
 
 
