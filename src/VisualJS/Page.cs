@@ -95,17 +95,15 @@ namespace VisualJS {
                 throw new System.Exception(ResourceStrings.awr(54886));
             }
             VisualJS.Web.Forms.Form aux;
-            string s;
+            string details;
             // Tracked types are set before the instance is created, so the form constructor
             // already sees itself as tracked.
-            FormRegistry.TrackedTypes = ((Type[])(new Type[] {
-                        form}));
+            FormRegistry.TrackedTypes = new Type[] { form };
             try {
                 // A throwaway instance is created and shown only to capture its screen size, touch
                 // preference and output. It is disposed straight away, even when Show fails.
                 aux = ((VisualJS.Web.Forms.Form)(System.Activator.CreateInstance(form, ResourceStrings.awr(55058))));
-                FormRegistry.TypeHandlers = ((ScreenInfo[])(new ScreenInfo[] {
-                            new ScreenInfo(aux.PreferredScreenSize, aux.TouchPreferred)}));
+                FormRegistry.TypeHandlers = new ScreenInfo[] { new ScreenInfo(aux.PreferredScreenSize, aux.TouchPreferred) };
                 try {
                     aux.Show(ResourceStrings.awr(55066), true);
                 }
@@ -114,15 +112,15 @@ namespace VisualJS {
                 }
             }
             catch (System.Exception ex) {
-                s = "";
+                details = "";
                 if ((ex.StackTrace != null)) {
-                    s = (s + (ex.StackTrace + ResourceStrings.awr(55074)));
+                    details = (details + (ex.StackTrace + ResourceStrings.awr(55074)));
                 }
                 if ((ex.InnerException != null)) {
-                    s = (s + ex.InnerException.Message);
+                    details = (details + ex.InnerException.Message);
                 }
                 PokeIn.Comet.CometWorker.AddLog((ResourceStrings.awr(55088) 
-                            + (ex.Message + (ResourceStrings.awr(55128) + s))));
+                            + (ex.Message + (ResourceStrings.awr(55128) + details))));
             }
             FormRegistry.IsSetupDone = true;
             FormRegistry.BuildResourceBundles();
@@ -136,8 +134,8 @@ namespace VisualJS {
             if ((forms == null)) {
                 throw new System.Exception(ResourceStrings.awr(55138));
             }
-            foreach (System.Type aux in forms) {
-                if ((aux.BaseType != typeof(VisualJS.Web.Forms.Form))) {
+            foreach (System.Type formType in forms) {
+                if ((formType.BaseType != typeof(VisualJS.Web.Forms.Form))) {
                     throw new System.Exception(ResourceStrings.awr(55284));
                 }
             }
@@ -145,12 +143,10 @@ namespace VisualJS {
             try {
                 // TypeHandlers lines up by index with TrackedTypes. If one form throws partway,
                 // later slots stay null and only the exception message is logged.
-                FormRegistry.TypeHandlers = ((ScreenInfo[])(new ScreenInfo[forms.Length]));
-                int i;
-                i = 0;
+                FormRegistry.TypeHandlers = new ScreenInfo[forms.Length];
+                int i = 0;
                 foreach (System.Type formType in forms) {
-                    VisualJS.Web.Forms.Form instance;
-                    instance = ((VisualJS.Web.Forms.Form)(System.Activator.CreateInstance(formType, ResourceStrings.awr(55456))));
+                    VisualJS.Web.Forms.Form instance = ((VisualJS.Web.Forms.Form)(System.Activator.CreateInstance(formType, ResourceStrings.awr(55456))));
                     FormRegistry.TypeHandlers[i++] = new ScreenInfo(instance.PreferredScreenSize, instance.TouchPreferred);
                     try {
                         instance.Show(ResourceStrings.awr(55464), true);
@@ -206,14 +202,13 @@ namespace VisualJS {
         }
         
         public static void DocumentTitle(string title) {
-            string Client_Form;
             // Targets the client of the current form context. An empty id means no context, so the
             // message is only logged.
-            Client_Form = VisualJS.Web.Forms.Form.CurrentClientId();
-            if ((Client_Form != string.Empty)) {
+            string clientId = VisualJS.Web.Forms.Form.CurrentClientId();
+            if ((clientId != string.Empty)) {
                 // The title is escaped with a replacement before it goes inside the script sent to
                 // the client.
-                PokeIn.Comet.CometWorker.SendToClient(Client_Form, ((ResourceStrings.awr(55512) 
+                PokeIn.Comet.CometWorker.SendToClient(clientId, ((ResourceStrings.awr(55512) 
                                 + (title.Replace(ResourceStrings.awr(55548), ResourceStrings.awr(55554)) + ResourceStrings.awr(55562)))));
             }
             else {
