@@ -86,21 +86,18 @@ namespace VisualJS.Kernel {
                 // When enabled, the registered script is the cached form script, then the embedded
                 // jQuery text, then the chart script only when charts are on.
                 if (value) {
-                    string chartsScript;
-                    chartsScript = "";
+                    string chartsScript = "";
                     if (ChartSupportValue) {
                         chartsScript = ComponentRegister.GetText(ResourceStrings.awr(54468));
                     }
-                    byte[] s;
-                    s = System.Text.Encoding.UTF8.GetBytes(((FormRegistry.CachedScript 
+                    byte[] combinedBytes = System.Text.Encoding.UTF8.GetBytes(((FormRegistry.CachedScript 
                                     + (ResourceStrings.awr(54508) + (EmbeddedScriptText + (ResourceStrings.awr(54516) + chartsScript))))));
-                    ComponentRegister.RegisterResource(ResourceStrings.awr(54526), ResourceStrings.awr(54546), VisualJS.Service.ClientSideDocuments.Script, ref s, System.Text.Encoding.UTF8);
+                    ComponentRegister.RegisterResource(ResourceStrings.awr(54526), ResourceStrings.awr(54546), VisualJS.Service.ClientSideDocuments.Script, ref combinedBytes, System.Text.Encoding.UTF8);
                     return;
                 }
                 // When disabled, only the cached form script is registered, which drops the jQuery
                 // and chart parts.
-                byte[] scriptBytes;
-                scriptBytes = System.Text.Encoding.UTF8.GetBytes(FormRegistry.CachedScript);
+                byte[] scriptBytes = System.Text.Encoding.UTF8.GetBytes(FormRegistry.CachedScript);
                 ComponentRegister.RegisterResource(ResourceStrings.awr(54554), ResourceStrings.awr(54574), VisualJS.Service.ClientSideDocuments.Script, ref scriptBytes, System.Text.Encoding.UTF8);
             }
         }
@@ -117,15 +114,13 @@ namespace VisualJS.Kernel {
                 if ((FormRegistry.CachedScript == "")) {
                     return;
                 }
-                string chartsScript;
-                chartsScript = "";
+                string chartsScript = "";
                 if (ChartSupportValue) {
                     chartsScript = ComponentRegister.GetText(ResourceStrings.awr(54582));
                 }
-                byte[] s;
-                s = System.Text.Encoding.UTF8.GetBytes(((FormRegistry.CachedScript 
+                byte[] combinedBytes = System.Text.Encoding.UTF8.GetBytes(((FormRegistry.CachedScript 
                                 + (ResourceStrings.awr(54622) + (EmbeddedScriptText + (ResourceStrings.awr(54630) + chartsScript))))));
-                ComponentRegister.RegisterResource(ResourceStrings.awr(54640), ResourceStrings.awr(54660), VisualJS.Service.ClientSideDocuments.Script, ref s, System.Text.Encoding.UTF8);
+                ComponentRegister.RegisterResource(ResourceStrings.awr(54640), ResourceStrings.awr(54660), VisualJS.Service.ClientSideDocuments.Script, ref combinedBytes, System.Text.Encoding.UTF8);
             }
         }
     }

@@ -15,44 +15,44 @@ namespace VisualJS.Kernel
 		{
 			// A missing section or one of another type gives null here, and then nothing is set
 			// and no application is created.
-			SettingsFactory cs=ConfigurationManager.GetSection(z.ResourceStrings.awr(16490)) as SettingsFactory;
-			if (cs!=null)
+			SettingsFactory section=ConfigurationManager.GetSection(z.ResourceStrings.awr(16490)) as SettingsFactory;
+			if (section!=null)
 			{
 				// The flags are only ever switched on here, so a false value in configuration
 				// leaves an earlier true setting in place.
-				if (cs.ChartSupport)
+				if (section.ChartSupport)
 				{
 					Settings.ChartSupport=true;
 				}
-				if (cs.JQuerySupport)
+				if (section.JQuerySupport)
 				{
 					Settings.JQuerySupport=true;
 				}
 				// Entries with an empty StrongName or a type name that does not resolve are
 				// skipped without an error.
-				if (cs.MainForms!=null && cs.MainForms.Count>0)
+				if (section.MainForms!=null && section.MainForms.Count>0)
 				{
-					List<Type> l=new List<Type>();
-					foreach (MainForm ms in cs.MainForms)
+					List<Type> types=new List<Type>();
+					foreach (MainForm mainForm in section.MainForms)
 					{
-						if (ms.StrongName!="")
+						if (mainForm.StrongName!="")
 						{
-							Type tr=Type.GetType(ms.StrongName);
-							if (tr!=null)
+							Type type=Type.GetType(mainForm.StrongName);
+							if (type!=null)
 							{
-								l.Add(tr);
+								types.Add(type);
 							}
 						}
 					}
 					// With exactly one resolved form the single-type overload is used. Zero
 					// resolved forms still reaches the array overload, with an empty array.
-					if (l.Count==1)
+					if (types.Count==1)
 					{
-						Page.CreateApplication(l[0]);
+						Page.CreateApplication(types[0]);
 					}
 					else
 					{
-						Page.CreateApplication(l.ToArray());
+						Page.CreateApplication(types.ToArray());
 					}
 				}
 			}
@@ -101,8 +101,7 @@ namespace VisualJS.Kernel
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining )]public MainForms()
 		{
-			MainForm elt=((MainForm)(CreateNewElement()));
-			Add(elt);
+			Add((MainForm)CreateNewElement());
 		}
 		
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining )]public void Add(MainForm customElement)
