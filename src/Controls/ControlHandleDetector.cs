@@ -13,10 +13,10 @@ namespace Controls
         {
             try
             {
-                var an = (IHandle)(object)c;
+                var handle = (IHandle)c;
                 // Reading ZOrder makes a null control or a throwing getter fall through to the
                 // name checks, just as a failed cast does.
-                _ = an.ZOrder;
+                _ = handle.ZOrder;
 
                 return true;
             }
@@ -25,9 +25,9 @@ namespace Controls
                 try
                 {
                     // The true argument makes the interface name match ignore case.
-                    var pollObj = c.GetType().GetInterface((ResourceStrings.awr(5738)), true);
+                    var handleInterface = c.GetType().GetInterface(ResourceStrings.awr(5738), true);
 
-                    if (pollObj != null)
+                    if (handleInterface != null)
                     {
                         return true;
                     }
@@ -39,11 +39,11 @@ namespace Controls
 
                 try
                 {
-                    var fs = c.GetType();
+                    var type = c.GetType();
 
                     // ToString gives the namespace-qualified type name, so the prefix is matched
                     // against that.
-                    if (fs.ToString().StartsWith(ResourceStrings.awr(5756)))
+                    if (type.ToString().StartsWith(ResourceStrings.awr(5756)))
                     {
                         return true;
                     }

@@ -58,13 +58,13 @@ namespace Imaging
             icon.Save(stream);
             // The icon is written out and reloaded as an Image so GDI+ can re-encode it as PNG.
             // The image is disposed only after both streams are closed.
-            Image im = Image.FromStream(stream);
-            Stream ii = new MemoryStream();
-            im.Save(ii, ImageFormat.Png);
-            b = ((MemoryStream)ii).ToArray();
-            ii.Close();
+            Image image = Image.FromStream(stream);
+            MemoryStream pngStream = new MemoryStream();
+            image.Save(pngStream, ImageFormat.Png);
+            b = pngStream.ToArray();
+            pngStream.Close();
             stream.Close();
-            im.Dispose();
+            image.Dispose();
         }
 
         /// <summary>

@@ -34,8 +34,8 @@ namespace VisualJS.Web.Forms
             // name starting with "_DrawImg_" and sends to a null frame.
             string id;
             System.LocalDataStoreSlot slot = System.Threading.Thread.GetNamedDataSlot("VJS_FRAMEID");
-            object gtd = System.Threading.Thread.GetData(slot);
-            if (gtd != null) id = gtd.ToString();
+            object slotData = System.Threading.Thread.GetData(slot);
+            if (slotData != null) id = slotData.ToString();
             else
                 return null;
             return id;
@@ -68,11 +68,11 @@ namespace VisualJS.Web.Forms
         /// <param name="pageTitle">Target Page Title</param>
         public void Print(Image im, string pageTitle = "")
         {
-            string _frame = GetCurrentClientId();
+            string clientId = GetCurrentClientId();
             long index = NextRequestId();
             // Frame id plus a rising counter keeps names unique per call, e.g.
             // "abc_DrawImg_1000000".
-            string resourceName = _frame + "_DrawImg_" + index.ToString();
+            string resourceName = clientId + "_DrawImg_" + index.ToString();
 
             byte[] buffer;
             // Encoded as JPG at quality 95, whatever format the source image had.
@@ -114,7 +114,7 @@ namespace VisualJS.Web.Forms
             ResourceManager.ResourceOneShot(resourceName + ".html");
             // The client is told to open the page through its "print" method; it is never sent the
             // image URL directly.
-            CometWorker.SendToClient(_frame, PokeIn.JSON.Method("print", target));
+            CometWorker.SendToClient(clientId, PokeIn.JSON.Method("print", target));
 
         }
 
@@ -144,13 +144,13 @@ namespace VisualJS.Web.Forms
         /// <summary>
         /// Delete Printed Resource
         /// </summary>
-        /// <param name="c">Resource Name</param>
-        static void finish(object c)
+        /// <param name="resourceName">Resource Name</param>
+        static void finish(object resourceName)
         {
             // Blocks a pool thread for the full 20 seconds; a shorter delay risks deleting the
             // image before the browser fetches it.
             System.Threading.Thread.Sleep(20000);
-            ResourceManager.DeleteResource(c.ToString());
+            ResourceManager.DeleteResource(resourceName.ToString());
         }
     }
 }
