@@ -29,21 +29,21 @@ namespace VisualJS.Web.Forms
         /// Builds the client script declaring the menu instance and its items, and records the name
         /// so later item updates can reach the client.
         /// </summary>
-        protected static string ToString(ref ContextMenu m, ref string name, ref string parentName)
+        protected static string BuildMenuScript(ref ContextMenu menu, ref string name, ref string parentName)
         {
             string instanceName = "ctxMnInstance_" + name;
             string s = instanceName + " = { name: '" + name + "', menuItems: [], parentSignature: ' "
                 + parentName.Split('é')[0].Trim() + " ', trackedParentSignature: false };";
 
-            if (m.MenuItems.Count > 0)
+            if (menu.MenuItems.Count > 0)
             {
-                s += BuildItemsScript("menuItems[", instanceName, m.MenuItems, ref m);
+                s += BuildItemsScript("menuItems[", instanceName, menu.MenuItems, ref menu);
             }
             s += instanceName + ";" + "var len = ";
             s += parentName + ".length;";
 
             // Until this runs MenuName stays empty, and SendMenuItemUpdate sends nothing.
-            m.MenuName = name;
+            menu.MenuName = name;
 
             return s;
         }
@@ -52,22 +52,22 @@ namespace VisualJS.Web.Forms
         /// Recurses into submenus by extending the index path, so a second child of item 0 gets the
         /// path "menuItems[0].subMenu[1".
         /// </summary>
-        internal static string BuildItemsScript(string indexString, string instanceName, Menu.MenuItemCollection c, ref ContextMenu m)
+        internal static string BuildItemsScript(string indexString, string instanceName, Menu.MenuItemCollection items, ref ContextMenu menu)
         {
             string s = "";
-            int count = c.Count;
+            int count = items.Count;
 
             for (int i = 0; i < count; i++)
             {
                 s += instanceName + ".";
-                MenuItem item = c[i];
+                MenuItem item = items[i];
 
                 string iconUrl = "";
 
                 // Items without a registered icon get an empty icon string.
-                if (m.IconUrls.ContainsKey(item))
+                if (menu.IconUrls.ContainsKey(item))
                 {
-                    iconUrl = m.IconUrls[item];
+                    iconUrl = menu.IconUrls[item];
                 }
                 s += indexString + i.ToString() +
                     "] = { text: \"" + HttpUtility.JavaScriptStringEncode(item.Text) + "\", icon: '" + HttpUtility.JavaScriptStringEncode(iconUrl) + "'" +
@@ -77,10 +77,9 @@ namespace VisualJS.Web.Forms
                 // and throws for any item whose Tag was not set here.
                 item.Tag = "SertV8.getDisabledContext_Tag_" + indexString + i.ToString();
 
-                int itemMenuItemsCount = item.MenuItems.Count;
-                if (itemMenuItemsCount > 0)
+                if (item.MenuItems.Count > 0)
                 {
-                    s += BuildItemsScript(indexString + i.ToString() + "].subMenu[", instanceName, item.MenuItems, ref m);
+                    s += BuildItemsScript(indexString + i.ToString() + "].subMenu[", instanceName, item.MenuItems, ref menu);
                 }
             }
 
