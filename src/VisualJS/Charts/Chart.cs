@@ -35,12 +35,12 @@ namespace VisualJS.Charts
         /// Both axes start at 0 to 100 with ticks every 10, and the panel is linked back to this
         /// chart.
         /// </summary>
-        public Chart(Panel _panel)
+        public Chart(Panel panel)
         {
-            this.panel = _panel;
+            this.panel = panel;
             this.horizontalAxis = new Axis(this, "{ranges:[0,100],tickInterval:10,label:\"X Axis\"}");
             this.verticalAxis = new Axis(this, "{ranges:[0,100],tickInterval:10,label:\"Y Axis\"}");
-            _panel.chart = this;
+            panel.chart = this;
         }
 
         public Axis XAxis { get { return this.horizontalAxis; } }
@@ -152,12 +152,12 @@ namespace VisualJS.Charts
         /// Builds the script object for one series: an optional data array, then one option block
         /// per type, with pie options collected separately and appended last as Arc.
         /// </summary>
-        internal string BuildSerieJson(string c, bool sendData = true)
+        internal string BuildSerieJson(string serieName, bool sendData = true)
         {
-            Series serie = this.seriesByName[c];
+            Series serie = this.seriesByName[serieName];
             // A series with no type cannot be drawn, so this throws before any text is built.
             if (serie.seriesByType.Count == 0)
-                throw new Exception(c + " serie does not have a valid type!");
+                throw new Exception(serieName + " serie does not have a valid type!");
 
             string str = "{";
 

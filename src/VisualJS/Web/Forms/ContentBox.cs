@@ -56,10 +56,10 @@ namespace VisualJS.Web.Forms
             /// <summary>
             /// ContentBox Collection
             /// </summary>
-            /// <param name="own">Content Box</param>
-            internal ContentBoxList(ContentBox own)
+            /// <param name="owner">Content Box</param>
+            internal ContentBoxList(ContentBox owner)
             {
-                this.Owner = own;
+                this.Owner = owner;
                 this.Entries = new List<string>();
             }
 
@@ -135,14 +135,14 @@ namespace VisualJS.Web.Forms
 
             public void Clear()
             {
-                this.Entries .Clear();
+                this.Entries.Clear();
                 if (!IsUpdating)
                     Owner.NotifyContentChanged();
             }
 
             public int IndexOf(string value)
             {
-                return this.Entries .IndexOf(value);
+                return this.Entries.IndexOf(value);
             }
 
             public void Insert(int index, string value)
@@ -154,11 +154,11 @@ namespace VisualJS.Web.Forms
 
             public bool Remove(string value)
             {
-                bool i = this.Entries.Remove(value);
+                bool removed = this.Entries.Remove(value);
                 // Notifies even when Remove found nothing and returned false.
                 if (!IsUpdating)
                     Owner.NotifyContentChanged();
-                return i;
+                return removed;
             }
 
             public void RemoveAt(int index)

@@ -81,7 +81,7 @@ namespace VisualJS.Web.Forms {
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string BuildHandlerScript(Form handler, string form_name) {
+        internal static string BuildHandlerScript(Form handler, string formName) {
             //Pokud se nastavuje instance formu pro která se barvy posílají
             if (handler.InMessageBoxClientString) {
                 return "";
@@ -111,10 +111,10 @@ namespace VisualJS.Web.Forms {
                 colors += ".fcolor('" + buttonTextColor.ToWebColor() + "')";
             }
             //Pokud se nejedná o klienta jehož metody se mají přepsat
-            if (form_name == "") {
+            if (formName == "") {
                 return "window." + handler.Name + ".mesb" + colors;
             }
-            return "var " + handler.Name + " = window." + form_name + ".mesb" + colors;
+            return "var " + handler.Name + " = window." + formName + ".mesb" + colors;
         }
 
         /// <summary>

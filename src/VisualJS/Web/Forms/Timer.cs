@@ -35,7 +35,7 @@ namespace VisualJS.Web.Forms
         public Timer() { }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public Timer(System.ComponentModel.IContainer co) : base(co) { }
+        public Timer(System.ComponentModel.IContainer container) : base(container) { }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal void CreateWorkerThread()
@@ -63,10 +63,10 @@ namespace VisualJS.Web.Forms
                     // A disposed target ends the loop quietly and leaves isRunning set.
                     break;//timer needs not to be stopped
                 }
-                catch (Exception x)
+                catch (Exception ex)
                 {
                     // Other handler errors are logged and ticking continues.
-                    CometWorker.AddLog(x.Message);
+                    CometWorker.AddLog(ex.Message);
                 }
                 if (!isRunning) break;
                 Thread.Sleep(Interval);
