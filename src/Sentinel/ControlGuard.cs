@@ -79,12 +79,12 @@ namespace Sentinel
 		        }
 
 		        // The fallback starts as the first type. For a flagged request it becomes the last
-		        // type whose handler has Resizable set.
+		        // type whose handler has TouchPreferred set.
 		        var fallbackType = FormRegistry.TrackedTypes [ 0 ];
 		        var hasUnflagged = false;
 		        var hasFlagged = false;
 		        for (var i = 0; i < FormRegistry.TypeHandlers.Length; i++)
-		            if (FormRegistry.TypeHandlers [ i ].Resizable)
+		            if (FormRegistry.TypeHandlers [ i ].TouchPreferred)
 		            {
 		                if (flagged)
 		                    fallbackType = FormRegistry.TrackedTypes [ i ];
@@ -98,12 +98,12 @@ namespace Sentinel
 		            var rangeValue = default(int);
 		            if (Int32.TryParse(rangeText, out rangeValue))
 		            {
-		                // The first match wins. A flagged request only considers Resizable handlers when
-		                // any exist, and an unflagged one only considers non-Resizable handlers when any
+		                // The first match wins. A flagged request only considers TouchPreferred handlers when
+		                // any exist, and an unflagged one only considers non-TouchPreferred handlers when any
 		                // exist.
 		                for (var k = 0; k < FormRegistry.TypeHandlers.Length && !found; k++)
-		                    if (flagged || !hasUnflagged || !FormRegistry.TypeHandlers [ k ].Resizable)
-		                        if (!flagged || !hasFlagged || FormRegistry.TypeHandlers [ k ].Resizable)
+		                    if (flagged || !hasUnflagged || !FormRegistry.TypeHandlers [ k ].TouchPreferred)
+		                        if (!flagged || !hasFlagged || FormRegistry.TypeHandlers [ k ].TouchPreferred)
 		                        {
 		                            // A 0..0 range marks a catch-all fallback, and a zero Min or
 		                            // Max leaves that side open. For example, Min 0 and Max 800
