@@ -32,7 +32,7 @@ namespace VisualJS.Web.Forms
         /// </summary>
         internal bool isConnectForm;
         internal bool isActive;
-        internal bool InMessageBoxClientString;
+        internal bool MessageBoxScriptSent;
         internal ModuleQueue moduleQueue = new ModuleQueue();
         /// <summary>
         /// The form's OnMessage handlers.

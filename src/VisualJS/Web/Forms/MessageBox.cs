@@ -83,7 +83,7 @@ namespace VisualJS.Web.Forms {
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string BuildHandlerScript(Form handler, string formName) {
             //Pokud se nastavuje instance formu pro která se barvy posílají
-            if (handler.InMessageBoxClientString) {
+            if (handler.MessageBoxScriptSent) {
                 return "";
             }
             //Pokud je jméno formu prázdné, není klient poslán
@@ -91,7 +91,7 @@ namespace VisualJS.Web.Forms {
                 return "";
             }
             //Je nastavena instance pro kterou by se barvy poslaly
-            handler.InMessageBoxClientString = true;
+            handler.MessageBoxScriptSent = true;
             //Vytvoření řetězce
             string colors = "";
             //Pokud se změnila barva pozadí dialogu
